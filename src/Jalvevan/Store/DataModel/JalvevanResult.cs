@@ -1,0 +1,225 @@
+using SQLite;
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace Jalvevan.Store.DataModel
+{
+    /// <summary>
+    /// Generic container for a result from a jalvevan exectution that can store results attributes (saved attributes)
+    /// as well as derived metrics
+    /// </summary>
+    public class JalvevanResult
+    {
+        // Result-defining fields
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+
+        [Indexed]
+        public string Guid { get; set; }
+
+        public NetworkConnectionType.ConnectionType connectionType { get; set; }
+
+        public double Latitude { get; set; }
+
+        public double Longitude { get; set; }
+
+        public float Accuracy { get; set; }
+
+        [Indexed]
+        public long Download { get; set; }
+
+        public long DownloadBytes { get; set; }
+
+        public long Upload { get; set; }
+
+        public long UploadBytes { get; set; }
+
+        public long Latency { get; set; }
+        public long ServerId { get; set; }
+
+        public String ServerName { get; set; }
+
+        public String ClientName { get; set; }
+
+        public String Sponsor { get; set; }
+
+        public String ServerUrl { get; set; }
+
+        public float Jitter { get; set; }
+
+        public long PacketsSent { get; set; }
+
+        public long PacketsReceived { get; set; }
+
+        [Indexed]
+        public DateTime StartedDate { get; set; }
+
+        public DateTime EndedDate { get; set; }
+
+        public string PreDeviceIp { get; set; }
+
+        public String PublicIp { get; set; }
+
+        public String ExternalIp { get; set; }
+
+        public String InternalIp { get; set; }
+
+        public String downloadSamples { get; set; }
+
+        public String uploadSamples { get; set; }
+
+        public String downloadSecondaryServers { get; set; }
+
+        public long ResultId { get; set; }
+
+        public LocationSource LocationSrc { get; set; }
+
+        // Derived metrics (not saved)
+        [Ignore]
+        public float LatencyMS => Latency / 1000f;
+
+        /// <summary>
+        /// Download is in bytes per second; times 8 gives bits, divided by 1e6 gives megabits.
+        /// Example: 12,500,000 B/s gives 100 Mbps.
+        /// </summary>
+        [Ignore]
+        public float DownloadMbps => (8f * (float) Download) / 1000000;
+
+        [Ignore]
+        public float UploadMbps => (8f * (float) Upload) / 1000000;
+
+        [Ignore]
+        public float DownloadMB => (float) DownloadBytes / 1000000;
+
+        [Ignore]
+        public float UploadMB => (float) UploadBytes / 1000000;
+
+        /// <summary>
+        /// Jitter is also stored in microseconds and divided the same way.
+        /// </summary>
+        [Ignore]
+        public float JitterMS => Jitter / 1000;
+
+        /// <summary>
+        /// Returns 0 when nothing was sent, to avoid dividing by zero. Example: 200 sent and 190
+        /// received gives 5 percent.
+        /// </summary>
+        [Ignore]
+        public float PacketlossPercentage => PacketsSent == 0 ? 0 : ((float) (PacketsSent - PacketsReceived) / (float) PacketsSent) * 100;
+
+        /// <summary>
+        /// Backed by the stored downloadSecondaryServers JSON string. Reading it returns null when
+        /// that string is null or empty.
+        /// </summary>
+        [Ignore]
+        public SecondaryServer[] DownloadSecondaryServers
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(this.downloadSecondaryServers))
+                {
+                    return null;
+                }
+                JSONObject jSONObject = new JSONObject(this.downloadSecondaryServers);
+                SecondaryServer[] array = new SecondaryServer[jSONObject.Count];
+                for (int i = 0; i < jSONObject.Count; i++)
+                {
+                    JSONObject jSONObject2 = jSONObject[i];
+                    string serverName;
+                    // A missing "name" or "sponsor" key reads back as an empty string.
+                    jSONObject2.GetField(out serverName, "name", "");
+                    string sponsor;
+                    jSONObject2.GetField(out sponsor, "sponsor", "");
+                    array[i] = new SecondaryServer(serverName, sponsor);
+                }
+                return array;
+            }
+            // Builds a JSON array by hand as "[{...},{...}]" with a comma only between elements. A
+            // null value throws on value.Length.
+            set
+            {
+                System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+                stringBuilder.Append("[");
+                for (int i = 0; i < value.Length; i++)
+                {
+                    SecondaryServer secondaryServer = value[i];
+                    JSONObject jSONObject = new JSONObject();
+                    jSONObject.AddField("name", secondaryServer.getServerName());
+                    jSONObject.AddField("sponsor", secondaryServer.getSponsor());
+                    stringBuilder.Append(jSONObject.Print(false));
+                    if (i + 1 < value.Length)
+                    {
+                        stringBuilder.Append(",");
+                    }
+                }
+                stringBuilder.Append("]");
+                this.downloadSecondaryServers = stringBuilder.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Reading goes through the getJsonArray extension, while writing uses JsonUtility, so the
+        /// stored format must match what that extension parses.
+        /// </summary>
+        [Ignore]
+        public ThroughputSample[] DownloadSamples
+        {
+            get
+            {
+                return this.downloadSamples.getJsonArray<ThroughputSample>();
+            }
+            set
+            {
+                this.downloadSamples = JsonUtility.ToJson(value);
+            }
+        }
+
+        [Ignore]
+        public ThroughputSample[] UploadSamples
+        {
+            get
+            {
+                return this.uploadSamples.getJsonArray<ThroughputSample>();
+            }
+            set
+            {
+                this.uploadSamples = JsonUtility.ToJson(value);
+            }
+        }
+
+        public enum LocationSource
+        {
+            Unknown,
+            Gps,
+            Ip
+        }
+    }
+
+    /// <summary>
+    /// Fields are private and not marked [SerializeField], so JsonUtility does not write them.
+    /// </summary>
+    [Serializable]
+    public class ThroughputSample
+    {
+        private long mElapsedTimeMillis;
+
+        private long mTotalBytes;
+
+        public ThroughputSample(long elapsedTimeMillis, long totalBytes)
+        {
+            this.mElapsedTimeMillis = elapsedTimeMillis;
+            this.mTotalBytes = totalBytes;
+        }
+
+        public long getElapsedTimeMillis()
+        {
+            return this.mElapsedTimeMillis;
+        }
+
+        public long getTotalBytes()
+        {
+            return this.mTotalBytes;
+        }
+    }
+}
