@@ -11,7 +11,7 @@ public class GaugePage : BasePage {
 		NavigationManager.SetStartingPage( Assets.Jalvevan.UI.Animation.Pages.Gauge, gameObject );
 	}
 
-	void OnStart() {
+	void Start() {
 		AnalyticsFactory.addEvent( "openScreen",
 			new Dictionary<string, string>() {
 				{ "screenName", "jalvevan" }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DigitalRubyShared;
 using Jalvevan;
 using Jalvevan.SharedSuite;
 using Jalvevan.SharedSuite.Generated;
@@ -122,7 +121,7 @@ public class TransitionDown : MonoBehaviour {
 
 	void endedHandler( ProgressListener.TestEvent evt, Suite suite, Reading reading, Jalvevan.Server.Config.Generated.settingsConfig config ) {
 		if ( SelectedEvent == evt ) {
-			if ( evt == ProgressListener.TestEvent.LATENCY ) {
+			if ( evt == ProgressListener.TestEvent.Latency ) {
 				currentValue = reading.AsLatencyMS();
 			} else {
 				currentValue = reading.AsSpeedMbps();
@@ -190,7 +189,7 @@ public class TransitionDown : MonoBehaviour {
 		}
 
 		if ( currentValue >= 0 ) {
-			if ( SelectedEvent == ProgressListener.TestEvent.LATENCY ) {
+			if ( SelectedEvent == ProgressListener.TestEvent.Latency ) {
 				// Latency is shown as a whole number and speeds with two decimals, for example
 				// 12.345 shows as "12.35".
 				value.text = currentValue.ToString( "0" );

@@ -369,13 +369,11 @@ namespace Jalvevan
             user.userId = userId;
         }
 
-        /// <summary>
-        /// The profile is built but not attached to startEnd.
-        /// </summary>
         private void updateExtended(ResultStartEnd startEnd)
         {
             var extended = new ResultExtended();
             extended.networkProfile = IPGlobalProperties.GetIPGlobalProperties();
+            startEnd.extended = extended;
         }
 
         private void updateNetwork(ResultNetwork network, bool collectAdditionalInfo)

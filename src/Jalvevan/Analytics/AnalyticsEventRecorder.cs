@@ -5,8 +5,7 @@ using Jalvevan.Store;
 using Jalvevan.Store.DataModel;
 using Jalvevan.SharedSuite;
 using Jalvevan.SharedSuite.Generated;
-using Jalvevan.SharedSuite.Config;
-using Jalvevan.SharedSuite.ProgressListener;
+using static Jalvevan.SharedSuite.ProgressListener;
 using Jalvevan.Server.Config.Generated;
 using Jalvevan.Util;
 

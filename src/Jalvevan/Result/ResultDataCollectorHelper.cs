@@ -4,7 +4,7 @@ using UnityEngine;
 
 using Jalvevan.Extensions;
 using Jalvevan.SharedSuite;
-using Jalvevan.SharedSuite.ProgressListener;
+using static Jalvevan.SharedSuite.ProgressListener;
 using Jalvevan.SharedSuite.Generated;
 using Jalvevan.Util;
 using Jalvevan.Server.Config.Generated;

@@ -2,8 +2,6 @@ using System.Text;
 using UnityEngine;
 using Jalvevan;
 using Jalvevan.Store.DataModel;
-using UnityEngine.Networking;
-using ArabicSupport;
 using Prime31.MessageKit;
 
 namespace Assets.Jalvevan.Standalone
@@ -87,10 +85,7 @@ namespace Assets.Jalvevan.Standalone
                     .ToString();
         }
 
-        /// <summary>
-        /// Unity does not call a method named Destroy, so this removal never runs automatically.
-        /// </summary>
-        void Destroy()
+        void OnDestroy()
         {
             MessageKit<JalvevanResult>.removeObserver(20, onShareResult);
         }

@@ -1,7 +1,7 @@
 using Jalvevan.Store;
 using TMPro;
 using UnityEngine;
-using static GlobalTestConfiguration;
+using static Jalvevan.GlobalTestConfiguration;
 
 namespace Jalvevan.UI.Account {
     public class UpdateTotals : MonoBehaviour {

@@ -1,7 +1,7 @@
 using Jalvevan.Analytics;
 using Prime31.MessageKit;
 using UnityEngine.EventSystems;
-using static GlobalTestConfiguration;
+using static Jalvevan.GlobalTestConfiguration;
 using Assets.Jalvevan.UI.Animation;
 
 namespace Jalvevan.UI.ServerSelection {

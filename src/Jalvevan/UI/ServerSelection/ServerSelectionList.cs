@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static GlobalTestConfiguration;
+using static Jalvevan.GlobalTestConfiguration;
 
 namespace Jalvevan.UI.ServerSelection
 {
