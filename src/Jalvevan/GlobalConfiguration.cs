@@ -6,6 +6,7 @@ using SQLite;
 using UnityEngine;
 using Prime31.ZestKit;
 using Jalvevan.Analytics;
+using Jalvevan.Result;
 using Jalvevan.Server;
 using Jalvevan.Server.Config;
 using Jalvevan.Store;
@@ -32,6 +33,7 @@ namespace Jalvevan
         public GoogleAnalyticsV4 GoogleAnalytics;
         public AnalyticsTrackerGA GoogleAnalyticsGA;
         public DebugSettingsApplier DebugSettings;
+        public GameObject DebugSettingsLink;
 
         private const int SCALE_FACTOR = 5;
         private const int MIN_WIDTH = 350;
@@ -44,6 +46,8 @@ namespace Jalvevan
 
         private ServerConfigRetriever configRetriever;
         private AnalyticsEventRecorder analyticsEventRecorder;
+        private ResultDataCollectorStandalone resultCollector;
+        private ResultUploader resultUploader;
         private UnityLogger logger = new UnityLogger();
 
         /// <summary>
@@ -68,6 +72,9 @@ namespace Jalvevan
             updateVersion();
 
             setupDatabase();
+            GlobalTestConfiguration.Instance.FavoriteChanged += saveFavorite;
+            System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += onNetworkChanged;
+            System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += onNetworkChanged;
 
             setupAnalyticsTracking();
         }
@@ -142,11 +149,64 @@ namespace Jalvevan
 
             // we must wait for analytics to be initialized
             analyticsEventRecorder = new AnalyticsEventRecorder(GlobalTestConfiguration.Instance.GetResultPersistenceManager());
+            resultCollector = createResultCollector();
+            resultUploader = new ResultUploader();
 
             setupGaugeScale();
 
             // The first config load happens here; later loads are triggered from Update.
             loadConfig(getConfigUrl(), getServerUrl());
+        }
+
+        private ResultDataCollectorStandalone createResultCollector()
+        {
+            ResultDevice device = new ResultDevice();
+            device.systemFamily = SystemInfo.operatingSystemFamily.ToString();
+            device.version = SystemInfo.operatingSystem;
+            device.architecture = System.Runtime.InteropServices.RuntimeInformation.OSArchitecture.ToString();
+            device.model = SystemInfo.deviceModel;
+            device.id = SystemInfo.deviceUniqueIdentifier;
+
+            JSONObject appInfo = new JSONObject();
+            appInfo.AddField("version", Application.version);
+            appInfo.AddField("unityVersion", Application.unityVersion);
+            appInfo.AddField("platform", Application.platform.ToString());
+
+            JSONObject systemInfo = new JSONObject();
+            systemInfo.AddField("operatingSystem", SystemInfo.operatingSystem);
+            systemInfo.AddField("processorType", SystemInfo.processorType);
+            systemInfo.AddField("systemMemorySize", SystemInfo.systemMemorySize);
+
+            return new ResultDataCollectorStandalone(PlayerPrefs.GetString("userId"), Application.productName, device, appInfo, systemInfo);
+        }
+
+        /// <summary>
+        /// Keeps the stored favourite in step with the in-memory one; null clears it.
+        /// </summary>
+        private void saveFavorite(Jalvevan.Server.Config.Generated.settingsServersServer server)
+        {
+            FavoriteServerPersistenceManager persistence = GlobalTestConfiguration.Instance.GetFavoriteServerPersistenceManager();
+            if (server == null)
+            {
+                persistence.DeleteAll();
+            }
+            else
+            {
+                persistence.SaveResult(FavoriteServer.FromSettingsServer(server));
+            }
+        }
+
+        private void onNetworkChanged(object sender, EventArgs e)
+        {
+            MessageKit.post(40);
+        }
+
+        private void OnApplicationPause(bool paused)
+        {
+            if (paused && resultCollector != null)
+            {
+                resultCollector.AppSuspended();
+            }
         }
 
         private void setupDatabase()
@@ -348,10 +408,17 @@ namespace Jalvevan
                 shouldReloadScene = false;
                 MessageKit.post(5);
             }
+            if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.F12) && DebugSettingsLink != null)
+            {
+                DebugSettingsLink.SetActive(true);
+            }
         }
 
         void OnDestroy()
         {
+            GlobalTestConfiguration.Instance.FavoriteChanged -= saveFavorite;
+            System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged -= onNetworkChanged;
+            System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= onNetworkChanged;
             GoogleAnalytics.StopSession();
             if (connection != null)
             {

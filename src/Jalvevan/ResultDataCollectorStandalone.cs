@@ -17,6 +17,7 @@ namespace Jalvevan
     using Jalvevan.SharedSuite.Generated;
     using Jalvevan.Store.DataModel;
     using Jalvevan.Util;
+    using Jalvevan.Extensions;
     using JSONObject = JSONObject;
 
     using static Prime31.MessageKit.MessageKit;

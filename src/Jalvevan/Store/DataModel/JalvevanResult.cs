@@ -2,6 +2,7 @@ using SQLite;
 using System;
 using System.Linq;
 using UnityEngine;
+using Jalvevan.Extensions;
 
 namespace Jalvevan.Store.DataModel
 {

@@ -35,6 +35,16 @@ namespace Jalvevan.UI.ServerSelection
 
         void Awake () {
             NavigationManager.AddTransitionCallback(onTransition);
+            Prime31.MessageKit.MessageKit.addObserver((int)Notifications.ServerListReload, reload);
+        }
+
+        /// <summary>
+        /// Empties the list; the next Update loads it again with the current favourite.
+        /// </summary>
+        void reload() {
+            StopAllCoroutines();
+            this.ListView.Items.Clear();
+            servers = null;
         }
 
         void onTransition(string previousPage, string nextPage, System.Object obj) {

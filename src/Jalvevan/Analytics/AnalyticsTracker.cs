@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+namespace Jalvevan.Analytics
+{
+    /// <summary>
+    /// Records analytics events; attributes added are kept and sent with later events.
+    /// </summary>
+    public interface AnalyticsTracker
+    {
+        void addAttribute(string key, string value);
+
+        void addAttributes(Dictionary<string, string> attrs);
+
+        void addEvent(string evt);
+
+        void addEvent(string evt, Dictionary<string, string> attrs);
+
+        void addTiming(string category, string name, long timing);
+
+        string getAttributeValue(string key);
+
+        /// <summary>
+        /// A developer message, sent as a DevMetrics event.
+        /// </summary>
+        void logMessage(string message);
+    }
+}

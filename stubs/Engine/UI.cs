@@ -1,0 +1,77 @@
+// Stand-in for the Unity engine's UI module (Image, Slider), its events (UnityEvent<T>,
+// UnityAction<T>) and its assertions; values only, nothing is drawn (not the real engine).
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    /// <summary>A list of listeners, invoked in the order added.</summary>
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            lock (listeners) listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            lock (listeners) listeners.Remove(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            List<UnityAction<T0>> snapshot;
+            lock (listeners) snapshot = new List<UnityAction<T0>>(listeners);
+            foreach (var l in snapshot) l(arg0);
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>A UI picture; only its object is used.</summary>
+    public class Image : MonoBehaviour
+    {
+    }
+
+    /// <summary>A value slider; setting a different value invokes onValueChanged.</summary>
+    public class Slider : MonoBehaviour
+    {
+        float current;
+
+        public UnityEvent<float> onValueChanged { get; } = new UnityEvent<float>();
+
+        public float value
+        {
+            get { return current; }
+            set
+            {
+                if (current == value) return;
+                current = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    /// <summary>Failed assertions are logged as errors, as the engine does by default.</summary>
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null)
+        {
+            if (!condition) Debug.LogError("Assertion failed. Value was False" + (message != null ? ": " + message : ""));
+        }
+
+        public static void IsNotNull(object value, string message = null)
+        {
+            if (value == null || (value is Object o && !o))
+                Debug.LogError("Assertion failed. Value was Null" + (message != null ? ": " + message : ""));
+        }
+    }
+}
