@@ -96,7 +96,7 @@ namespace Example
                     double seconds;
                     if (words.Length < 2 || !double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
                     {
-                        Console.WriteLine("error: wait SECONDS");
+                        Console.WriteLine("error: usage: wait SECONDS");
                         continue;
                     }
                     Thread.Sleep(TimeSpan.FromSeconds(seconds));
@@ -109,6 +109,10 @@ namespace Example
                     try
                     {
                         Execute(command, words);
+                    }
+                    catch (ArgumentException e)
+                    {
+                        Console.WriteLine("error: " + e.Message);
                     }
                     catch (Exception e)
                     {
@@ -132,10 +136,10 @@ namespace Example
             switch (command)
             {
                 case "click":
-                    EngineHost.Click(Find(name), At(rest));
+                    EngineHost.Click(Find(name), new Vector2(Number(rest, "click NAME [x]"), 0));
                     break;
                 case "hover":
-                    EngineHost.Hover(Find(name), At(rest));
+                    EngineHost.Hover(Find(name), new Vector2(Number(rest, "hover NAME [x]"), 0));
                     break;
                 case "leave":
                     EngineHost.Leave(Find(name));
@@ -143,20 +147,31 @@ namespace Example
                 case "row":
                 {
                     string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    List(name).ClickRow(int.Parse(args[0]), args.Length > 1 && args[1] == "icon");
+                    ListView list = Get<ListView>(name);
+                    int row = (int)Number(args.Length > 0 ? args[0] : null, "row LIST I [icon]");
+                    if (row < 0 || row >= list.Items.Count)
+                    {
+                        throw new ArgumentException(name + " has " + list.Items.Count + " rows");
+                    }
+                    list.ClickRow(row, args.Length > 1 && args[1] == "icon");
                     break;
                 }
                 case "column":
-                    List(name).ClickColumn(int.Parse(rest));
+                    Get<ListView>(name).ClickColumn((int)Number(rest.Length > 0 ? rest : null, "column LIST I"));
                     break;
                 case "type":
                     Get<TMP_InputField>(name).text = rest;
                     break;
                 case "slide":
-                    Get<Slider>(name).value = float.Parse(rest, CultureInfo.InvariantCulture);
+                    Get<Slider>(name).value = Number(rest.Length > 0 ? rest : null, "slide NAME V");
                     break;
                 case "key":
-                    EngineHost.PressKey(Enum.Parse<KeyCode>(name, true));
+                    KeyCode key;
+                    if (name == null || !Enum.TryParse(name, true, out key))
+                    {
+                        throw new ArgumentException("usage: key KEY (a KeyCode name, e.g. F12)");
+                    }
+                    EngineHost.PressKey(key);
                     break;
                 case "pause":
                     EngineHost.Pause(true);
@@ -172,10 +187,15 @@ namespace Example
             }
         }
 
-        /// <summary>A pointer position: x from the command (a character index on link texts).</summary>
-        static Vector2 At(string x)
+        /// <summary>A number argument; "" is 0 (a pointer x: a character index on link texts), null is missing.</summary>
+        static float Number(string text, string usage)
         {
-            return x.Length == 0 ? Vector2.zero : new Vector2(float.Parse(x, CultureInfo.InvariantCulture), 0);
+            float value = 0;
+            if (text == null || (text.Length > 0 && !float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)))
+            {
+                throw new ArgumentException("usage: " + usage);
+            }
+            return value;
         }
 
         /// <summary>
@@ -227,11 +247,6 @@ namespace Example
             return component;
         }
 
-        static ListView List(string name)
-        {
-            return Get<ListView>(name);
-        }
-
         /// <summary>Active objects as a tree with their texts, list rows, then the clipboard.</summary>
         static void Dump()
         {
@@ -247,6 +262,11 @@ namespace Example
             Console.Write(sb.ToString());
         }
 
+        static string OneLine(string text)
+        {
+            return text.Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+
         static void Dump(GameObject go, int depth, StringBuilder sb)
         {
             string indent = new string(' ', 2 * depth);
@@ -254,12 +274,12 @@ namespace Example
             TMP_Text text = go.GetComponent<TMP_Text>();
             if (text != null)
             {
-                sb.Append(" \"").Append(text.text).Append('"');
+                sb.Append(" \"").Append(OneLine(text.text)).Append('"');
             }
             TMP_InputField input = go.GetComponent<TMP_InputField>();
             if (input != null)
             {
-                sb.Append(" [input \"").Append(input.text).Append("\"]");
+                sb.Append(" [input \"").Append(OneLine(input.text)).Append("\"]");
             }
             Slider slider = go.GetComponent<Slider>();
             if (slider != null)

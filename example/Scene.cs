@@ -34,9 +34,6 @@ namespace Example
     /// </summary>
     public static class Scene
     {
-        /// <summary>The page roots, in load order (also where dump starts).</summary>
-        public static GameObject[] Roots;
-
         public static void Load()
         {
             RegisterPrefabs();
@@ -59,8 +56,7 @@ namespace Example
             GameObject servers = ServerSelectionPage();
             GameObject debug = DebugSettingsPage(config);
 
-            Roots = new[] { camera, global, gauge, results, detail, servers, debug };
-            foreach (GameObject root in Roots)
+            foreach (GameObject root in new[] { camera, global, gauge, results, detail, servers, debug })
             {
                 root.SetActive(true);
             }
@@ -91,6 +87,7 @@ namespace Example
 
             GameObject about = Text<TextMeshPro>(page, "About",
                 "<link=\"privacy\">Privacy</link> <link=\"terms\">Terms</link> <link=\"ralretix\">About</link>");
+            about.tag = "NotLocalized";
             about.AddComponent<HandCursor>().TextMeshWithLinks = about.GetComponent<TextMeshPro>();
             about.AddComponent<Links>();
             return page;
@@ -135,9 +132,13 @@ namespace Example
             GameObject templates = Child(page, "Templates");
             templates.SetActive(false);
             GameObject row = Child(templates, "AdditionalServer");
-            Text<TextMeshProUGUI>(row, "Name", "");
-            Text<TextMeshProUGUI>(row, "Server", "");
+            Text<TextMeshProUGUI>(row, "Name", "").tag = "NotLocalized";
+            Text<TextMeshProUGUI>(row, "Server", "").tag = "NotLocalized";
             detail.AdditionalServerPrefab = row;
+            // Shown by the page only for results with extra download servers.
+            detail.AdditionalServersSection = Child(page, "AdditionalServersSection");
+            detail.AdditionalServersRoot = Child(detail.AdditionalServersSection, "AdditionalServersRoot");
+            detail.AdditionalServersSection.SetActive(false);
             Fill(detail, "NotLocalized");
 
             Text<TextMeshProUGUI>(page, "Share", "Share").AddComponent<ShareButton>();
@@ -151,7 +152,7 @@ namespace Example
         {
             GameObject page = Root("ServerSelection");
             page.AddComponent<ServerSelectionPage>();
-            Text<TextMeshPro>(page, "Title", "Select Server");
+            Text<TextMeshPro>(page, "Title", "Change Server");
 
             GameObject list = Child(page, "ServerList");
             ServerSelectionList servers = list.AddComponent<ServerSelectionList>();
@@ -176,7 +177,9 @@ namespace Example
             applier.ServerUrlInput = Child(settings, "ServerUrl").AddComponent<TMP_InputField>();
             applier.SliderUI = Child(settings, "GaugeScale").AddComponent<Slider>();
             applier.SliderUI.onValueChanged.AddListener(v => applier.onSliderChanged());
-            applier.SliderDisplayValue = Text<TextMeshProUGUI>(settings, "GaugeScaleValue", "").GetComponent<TextMeshProUGUI>();
+            GameObject scale = Text<TextMeshProUGUI>(settings, "GaugeScaleValue", "");
+            scale.tag = "NotLocalized";
+            applier.SliderDisplayValue = scale.GetComponent<TextMeshProUGUI>();
             config.DebugSettings = applier;
 
             Text<TextMeshPro>(page, "ConfigUrlHelp", "Config Url").AddComponent<ConfigUrlHelpLink>();
@@ -203,7 +206,7 @@ namespace Example
             GameObject gauge = Root("Go");
             GaugeComponentAnim anim = gauge.AddComponent<GaugeComponentAnim>();
             anim.Circle = Child(gauge, "Circle").AddComponent<BuildCircleMesh>();
-            Text<TextMeshPro>(gauge, "Label", "GO");
+            Text<TextMeshPro>(gauge, "Label", "Go");
             EngineHost.RegisterPrefab("Prefabs/GaugeComponent", gauge);
         }
 
