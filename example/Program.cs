@@ -129,7 +129,7 @@ namespace Example
             quitting = true;
         }
 
-        static void Execute(string command, string[] words)
+        internal static void Execute(string command, string[] words)
         {
             string name = words.Length > 1 ? words[1] : null;
             string rest = words.Length > 2 ? words[2] : "";
@@ -202,7 +202,7 @@ namespace Example
         /// The active object with that name (or its "(Clone)"), newest first, one on the current
         /// page preferred.
         /// </summary>
-        static GameObject Find(string name)
+        internal static GameObject Find(string name)
         {
             if (name == null)
             {
