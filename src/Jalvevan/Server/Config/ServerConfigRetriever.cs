@@ -56,10 +56,11 @@ namespace Jalvevan.Server.Config
 
         private IEnumerator report(Task<settings> task, string url)
         {
-            while (!task.IsCompleted)
+            do
             {
                 yield return null;
             }
+            while (!task.IsCompleted);
             if (cancelled)
             {
                 yield break;
