@@ -135,11 +135,13 @@ namespace Jalvevan.Tests
         public void PauseDuringTestMarksResultMinimized()
         {
             Start(Servers.ConfigUrl);
+            var results = GlobalTestConfiguration.Instance.GetJSONResultPersistenceManager();
             Do("click Go");
+            // The collector saves the base record when the run starts; a pause before that is not this run's.
+            Assert.True(RunUntil(() => results.LoadResults(1).Any(), 20));
             Do("pause");
-            Assert.True(RunUntil(() => GlobalTestConfiguration.Instance.GetJSONResultPersistenceManager()
-                .LoadResults(1).Any(r => r.End != null), 20));
-            Assert.Contains("\"minimized\":true", GlobalTestConfiguration.Instance.GetJSONResultPersistenceManager().LoadResults(1).First().End);
+            Assert.True(RunUntil(() => results.LoadResults(1).Any(r => r.End != null), 20));
+            Assert.Contains("\"minimized\":true", results.LoadResults(1).First().End);
         }
     }
 }
