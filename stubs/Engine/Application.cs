@@ -447,8 +447,6 @@ namespace UnityEngine
         }
 
         public static string deviceModel { get { return "PC (" + RuntimeInformation.OSArchitecture + ")"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-
         /// <summary>A stable hex id derived from the machine and user names.</summary>
         public static string deviceUniqueIdentifier
         {
@@ -460,8 +458,6 @@ namespace UnityEngine
         }
 
         public static string processorType { get { return RuntimeInformation.ProcessArchitecture.ToString(); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-
         /// <summary>Megabytes.</summary>
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
     }

@@ -252,11 +252,6 @@ namespace UnityEngine
             get { lock (EngineHost.Sync) return children.Count; }
         }
 
-        public Transform GetChild(int index)
-        {
-            lock (EngineHost.Sync) return children[index];
-        }
-
         /// <summary>Moves under parent (null = scene root); the stored position is kept either way.</summary>
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {

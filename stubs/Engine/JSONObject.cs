@@ -145,11 +145,6 @@ public class JSONObject
         field = f != null && f.type == Type.STRING ? f.str : fallback;
     }
 
-    public bool HasField(string name)
-    {
-        return keys != null && keys.Contains(name);
-    }
-
     public string Print(bool pretty = false)
     {
         var sb = new StringBuilder();

@@ -84,10 +84,6 @@ namespace UnityEngine
             lock (floats) return floats.TryGetValue(name, out var v) ? v : 0f;
         }
 
-        public bool HasProperty(string name)
-        {
-            lock (floats) return floats.ContainsKey(name);
-        }
     }
 
     /// <summary>The alpha of a UI element.</summary>

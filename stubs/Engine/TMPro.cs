@@ -68,13 +68,11 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string id;
-        internal string linkText;
         /// <summary>Index of the first visible character of the link text.</summary>
         internal int linkTextfirstCharacterIndex;
         internal int linkTextLength;
 
         public string GetLinkID() { return id; }
-        public string GetLinkText() { return linkText; }
     }
 
     /// <summary>What the layout of a text yields: its links.</summary>
@@ -109,7 +107,6 @@ namespace TMPro
                 else if (tag == "/link" && inLink)
                 {
                     open.linkTextLength = visible.Length - open.linkTextfirstCharacterIndex;
-                    open.linkText = visible.ToString(open.linkTextfirstCharacterIndex, open.linkTextLength);
                     links.Add(open);
                     inLink = false;
                 }

@@ -17,11 +17,6 @@ namespace UnityEngine.Events
             lock (listeners) listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            lock (listeners) listeners.Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             List<UnityAction<T0>> snapshot;
@@ -60,18 +55,8 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.Assertions
 {
-    /// <summary>Failed assertions are logged as errors, as the engine does by default.</summary>
+    /// <summary>Named by a using only; nothing calls it.</summary>
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.LogError("Assertion failed. Value was False" + (message != null ? ": " + message : ""));
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is Object o && !o))
-                Debug.LogError("Assertion failed. Value was Null" + (message != null ? ": " + message : ""));
-        }
     }
 }

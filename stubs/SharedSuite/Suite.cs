@@ -44,11 +44,6 @@ namespace Jalvevan.SharedSuite.Generated
             this.session = session;
         }
 
-        public void setConfig(SuiteConfig config)
-        {
-            this.config = config;
-        }
-
         public SuiteConfig getConfig()
         {
             return config;

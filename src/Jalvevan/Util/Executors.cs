@@ -19,9 +19,7 @@ namespace Jalvevan.Util
         public enum ShutdownMode
         {
             /// <summary>Tasks already queued still run after Shutdown.</summary>
-            FinishAll,
-            /// <summary>Tasks not yet started are dropped on Shutdown.</summary>
-            CancelPending
+            FinishAll
         }
 
         public interface IExecutor
@@ -37,7 +35,7 @@ namespace Jalvevan.Util
             int GetQueueSize();
 
             /// <summary>
-            /// Accepts no more tasks; the thread ends once the ShutdownMode allows.
+            /// Accepts no more tasks; the thread ends once the queued ones have run.
             /// </summary>
             void Shutdown();
         }
@@ -48,16 +46,11 @@ namespace Jalvevan.Util
         /// </summary>
         public class SingleThreadExecutor : IExecutor
         {
-            /// <summary>
-            /// Each entry runs its task, or with true cancels it.
-            /// </summary>
-            private readonly Queue<Action<bool>> queue = new Queue<Action<bool>>();
-            private readonly ShutdownMode mode;
+            private readonly Queue<Action> queue = new Queue<Action>();
             private bool isShutdown;
 
             public SingleThreadExecutor(ShutdownMode mode)
             {
-                this.mode = mode;
                 var thread = new Thread(run);
                 thread.IsBackground = true;
                 thread.Name = "SingleThreadExecutor";
@@ -75,13 +68,8 @@ namespace Jalvevan.Util
                         completion.SetCanceled();
                         return completion.Task;
                     }
-                    queue.Enqueue(cancel =>
+                    queue.Enqueue(() =>
                     {
-                        if (cancel)
-                        {
-                            completion.SetCanceled();
-                            return;
-                        }
                         try
                         {
                             completion.SetResult(callable.Call());
@@ -110,13 +98,6 @@ namespace Jalvevan.Util
                 lock (queue)
                 {
                     isShutdown = true;
-                    if (mode == ShutdownMode.CancelPending)
-                    {
-                        while (queue.Count > 0)
-                        {
-                            queue.Dequeue()(true);
-                        }
-                    }
                     Monitor.Pulse(queue);
                 }
             }
@@ -125,7 +106,7 @@ namespace Jalvevan.Util
             {
                 while (true)
                 {
-                    Action<bool> next;
+                    Action next;
                     lock (queue)
                     {
                         while (queue.Count == 0 && !isShutdown)
@@ -138,7 +119,7 @@ namespace Jalvevan.Util
                         }
                         next = queue.Dequeue();
                     }
-                    next(false);
+                    next();
                 }
             }
         }
