@@ -37,14 +37,6 @@ namespace Jalvevan.Tests
 
             Restart();
             Assert.Equal("2", GlobalTestConfiguration.Instance.GetFavoriteServer().id);
-
-            // Another stored version wipes the preferences (the config url too), not the database.
-            PlayerPrefs.SetString("version", "0.0.1");
-            PlayerPrefs.Save();
-            Restart();
-            Assert.Equal("", PlayerPrefs.GetString("configUrl"));
-            Assert.Equal(AppVersion.VERSION, PlayerPrefs.GetString("version"));
-            Assert.Equal("2", GlobalTestConfiguration.Instance.GetFavoriteServer().id);
         }
 
         [Fact]

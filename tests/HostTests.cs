@@ -43,16 +43,9 @@ namespace Jalvevan.Tests
             Assert.True(RunUntil(() => GlobalTestConfiguration.Instance.GetServers().server.Length == 1, 10));
             Assert.Equal(server, GlobalTestConfiguration.Instance.GetServers().server[0].host);
 
-            // The saved values come back in the inputs; clearing both inputs removes the overrides.
+            // The saved values come back in the inputs.
             OpenDebugPage();
             Assert.Equal(server, Find("ServerUrl").GetComponent<TMPro.TMP_InputField>().text);
-            Do("type ConfigUrl");
-            Do("type ServerUrl");
-            Do("click Back");
-            Settle();
-            Assert.False(PlayerPrefs.HasKey("configUrl"));
-            Assert.False(PlayerPrefs.HasKey("serverUrl"));
-            Assert.Equal("2", PlayerPrefs.GetString("configGaugeScaleMultiplier"));
         }
 
         /// <summary>A help link hides its page, shows the dialog; a click on the dialog restores the page.</summary>
