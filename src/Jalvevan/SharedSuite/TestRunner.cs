@@ -83,8 +83,8 @@ namespace Jalvevan.SharedSuite
         {
             // Without a usable host:port the suite gets no server, and reports that as its error.
             VectorServerConfig servers = new VectorServerConfig();
-            Pair<string, int> hostPort = Server == null || Server.host == null ? null : Url.getUrlPort(Server.host);
-            if (hostPort != null && hostPort.Second() > 0 && hostPort.Second() <= ushort.MaxValue)
+            Pair<string, int> hostPort = Server == null ? null : hostPortOf(Server);
+            if (hostPort != null)
             {
                 SharedSuite.Generated.Server server = new SharedSuite.Generated.Server(Server.url, hostPort.First(), (ushort)hostPort.Second());
                 int id;
@@ -167,8 +167,8 @@ namespace Jalvevan.SharedSuite
             foreach (settingsServersServer s in servers == null || servers.server == null ? new settingsServersServer[0] : servers.server)
             {
                 int id;
-                Pair<string, int> hostPort = s.host == null ? null : Url.getUrlPort(s.host);
-                if (int.TryParse(s.id, out id) && !byId.ContainsKey(id) && hostPort != null && hostPort.Second() > 0 && hostPort.Second() <= ushort.MaxValue)
+                Pair<string, int> hostPort = hostPortOf(s);
+                if (int.TryParse(s.id, out id) && !byId.ContainsKey(id) && hostPort != null)
                 {
                     byId[id] = s;
                     configs.Add(new ServerSelectionRunner.ServerConfig(id, s.url, hostPort.First(), (ushort)hostPort.Second()));
@@ -194,6 +194,15 @@ namespace Jalvevan.SharedSuite
                 { "ispName", Client == null ? null : Client.isp }
             });
             return server;
+        }
+
+        /// <summary>
+        /// The server's "host:port", or null when it is missing or the port is out of range.
+        /// </summary>
+        private static Pair<string, int> hostPortOf(settingsServersServer server)
+        {
+            Pair<string, int> hostPort = server.host == null ? null : Url.getUrlPort(server.host);
+            return hostPort != null && hostPort.Second() > 0 && hostPort.Second() <= ushort.MaxValue ? hostPort : null;
         }
     }
 }
