@@ -73,7 +73,9 @@ namespace Example
             Stage(header, "Upload", ProgressListener.TestEvent.Upload, "Mbps");
 
             GameObject change = Text<TextMeshPro>(page, "ChangeServer", "Change Server");
-            change.AddComponent<HandCursor>();
+            // Missing art: a blank placeholder for the hand cursor.
+            Texture2D hand = new Texture2D { name = "hand" };
+            change.AddComponent<HandCursor>().cursorTexture = hand;
             change.AddComponent<ChangeHostLink>();
 
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/GaugeComponent"), page.transform).name = "Go";
@@ -88,7 +90,9 @@ namespace Example
             GameObject about = Text<TextMeshPro>(page, "About",
                 "<link=\"privacy\">Privacy</link> <link=\"terms\">Terms</link> <link=\"ralretix\">About</link>");
             about.tag = "NotLocalized";
-            about.AddComponent<HandCursor>().TextMeshWithLinks = about.GetComponent<TextMeshPro>();
+            HandCursor aboutCursor = about.AddComponent<HandCursor>();
+            aboutCursor.TextMeshWithLinks = about.GetComponent<TextMeshPro>();
+            aboutCursor.cursorTexture = hand;
             about.AddComponent<Links>();
             return page;
         }

@@ -84,7 +84,7 @@ public class TransitionDown : MonoBehaviour {
 			return;
 		}
 		movedDownAlready = false;
-		ZestKit.instance.stopAllTweensWithTarget( gameObject );
+		ZestKit.instance.stopAllTweensWithTarget( gameObject, true );
 		gameObject.MoveUp( Delta, 0.0001f ).start();
 
 	}

@@ -99,10 +99,11 @@ namespace Jalvevan.Tests
             SetLanguage("en-US");
         }
 
-        /// <summary>Application.systemLanguage follows the culture.</summary>
+        /// <summary>Application.systemLanguage follows the UI culture; number formats follow the culture.</summary>
         protected static void SetLanguage(string culture)
         {
             CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(culture);
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(culture);
         }
 
         /// <summary>

@@ -71,6 +71,8 @@ namespace Jalvevan.Tests
             Start(Servers.ConfigUrl);
             OpenServers();
             Assert.Equal(new[] { "Tulip Net", "Gaufre Telecom", "Spree Fiber" }, Column("ServerList", 0));
+            // Amsterdam to Berlin is about 577 km: the row shows miles.
+            Assert.Equal("357 miles", Column("ServerList", 2)[2]);
 
             Do("column ServerList 0");
             Assert.Equal(new[] { "Gaufre Telecom", "Spree Fiber", "Tulip Net" }, Column("ServerList", 0));
@@ -191,6 +193,7 @@ namespace Jalvevan.Tests
             Assert.Equal("1", Text("Total"));
             Assert.Equal("8.00", Text("Highest"));
             Assert.Equal(deleted.Id.ToString(), AnalyticsFactory.Tracker.getAttributeValue("resultId"));
+            Assert.Contains("event category=Result Deletion action=deleteResults label=resultDetails", Hits);
 
             Open("row ResultsList 0");
             Do("click Share");
@@ -206,7 +209,7 @@ namespace Jalvevan.Tests
             SetLanguage("de-DE");
             Start(Servers.ConfigUrl);
             JalvevanResult old = Save(1, 1000000);
-            JalvevanResult newest = Save(0, 2000000);
+            JalvevanResult newest = Save(0, 2000000, r => { r.Latitude = 40.4168; r.Longitude = -3.7038; });
             OpenResults();
             string path = Path.Combine(DataDir, "export.csv");
             TextReader stdin = Console.In;
@@ -226,8 +229,9 @@ namespace Jalvevan.Tests
             string[] lines = File.ReadAllLines(path);
             Assert.Equal("Id,Datum,Latenz,Download,Upload,Verbindungstyp,Servername,Breite,Länge,Interne IP,Externe IP", lines[0]);
             Assert.Equal(new[] { newest.Guid, old.Guid }, lines.Skip(1).Select(l => l.Split(',')[0]));
-            // The server name's comma is replaced, so every row keeps eleven columns.
+            // The server name's comma is replaced and numbers take no decimal comma, so every row keeps eleven columns.
             Assert.All(lines.Skip(1), l => Assert.Equal(11, l.Split(',').Length));
+            Assert.Equal("40.4168", lines[1].Split(',')[7]);
         }
     }
 }

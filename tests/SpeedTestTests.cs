@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Jalvevan.Analytics;
 using Jalvevan.Server.Config.Generated;
 using Jalvevan.Store.DataModel;
+using UnityEngine;
 using Xunit;
 
 namespace Jalvevan.Tests
@@ -15,6 +17,11 @@ namespace Jalvevan.Tests
         static TransitionDown Header(string stage)
         {
             return Find(stage).GetComponent<TransitionDown>();
+        }
+
+        static double[] Heights()
+        {
+            return Stages.Select(stage => Math.Round(Header(stage).transform.position.y, 3)).ToArray();
         }
 
         static bool LinkEnabled
@@ -100,8 +107,16 @@ namespace Jalvevan.Tests
             File.WriteAllText(config, File.ReadAllText(Servers.ConfigPath)
                 .Replace("localhost:" + Servers.Ports[0] + "/results", "localhost:" + uploadPort + "/results"));
             Start(new Uri(config).AbsoluteUri, "localhost:" + Servers.FreePort());
+            double[] heights = Heights();
 
             Do("click Go");
+            // Frames of 1 ms, so the failure comes before the 0.3 s move down ends; the header goes back to where it started.
+            for (int i = 0; i < 2000 && Header("Latency").movedDownAlready; i++)
+            {
+                Thread.Sleep(5);
+                EngineHost.Frame(0.001f);
+            }
+            Assert.Equal(heights, Heights());
             Assert.True(RunUntil(() => Hit("action=findServerFailure") && LinkEnabled, 10));
             Frames(3);
             foreach (string stage in Stages)

@@ -173,11 +173,11 @@ namespace Prime31.ZestKit
             lock (tweens) tweens.Remove(tween);
         }
 
-        /// <summary>Stops every running tween whose target object equals t.</summary>
-        public void stopAllTweensWithTarget(object t)
+        /// <summary>Stops every running tween whose target object equals t; with bringToCompletion each ends at its end value.</summary>
+        public void stopAllTweensWithTarget(object t, bool bringToCompletion = false)
         {
             foreach (var tween in Snapshot())
-                if (Equals(tween.TargetObject, t)) ((ITweenable)tween).stop();
+                if (Equals(tween.TargetObject, t)) ((ITweenable)tween).stop(bringToCompletion);
         }
 
         internal void Tick(float dt)

@@ -59,7 +59,7 @@ namespace Jalvevan.Analytics
 
         private void onDelete(JalvevanResult result)
         {
-            string eventKey = "tapDeleteDetailedResult";
+            string eventKey = "deleteResults";
             var attrs = new Dictionary<string, string>();
             // Unlike the upload handler, these assume a non-null result and values; a null value
             // would throw here.

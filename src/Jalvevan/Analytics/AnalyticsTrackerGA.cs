@@ -104,7 +104,7 @@ namespace Jalvevan.Analytics
             {
                 EventHitBuilder ehb = new EventHitBuilder();
                 AppViewHitBuilder avhb = new AppViewHitBuilder();
-                // Names not listed here, including "tapDeleteDetailedResult" and "failUploadTest",
+                // Names not listed here, such as "failUploadTest",
                 // still merge their attributes but queue no hit.
                 switch(evt)
                 {

@@ -2,6 +2,7 @@ using Prime31.MessageKit;
 using SFB;
 using Jalvevan;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -63,11 +64,11 @@ namespace Assets.Jalvevan.Standalone
             var results = GlobalTestConfiguration.Instance.GetResultPersistenceManager().LoadResults(int.MaxValue);
             foreach (var result in results)
             {
-                // Only the server name has its commas replaced by spaces. Any other field
-                // containing a comma would shift the columns.
-                String row = String.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}\n",
+                // Numbers and the date use the invariant culture, so no decimal comma splits a
+                // column; the server name has its commas replaced by spaces.
+                String row = String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}\n",
                         result.Guid,
-                        result.StartedDate.ToString("MMM/dd/yyyy H:mm"),
+                        result.StartedDate.ToString("MMM/dd/yyyy H:mm", CultureInfo.InvariantCulture),
                         result.LatencyMS,
                         result.DownloadMbps,
                         result.UploadMbps,

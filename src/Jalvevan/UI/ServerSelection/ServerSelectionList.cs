@@ -189,14 +189,15 @@ namespace Jalvevan.UI.ServerSelection
             {
                 settingsServersServer s = servers[i];
                 var distanceKm = myLoc.DistanceTo(GPSLocation.FromServer(s));
+                var distanceMiles = distanceKm / 1.609344;
 
                 if (favoriteServer != null && favoriteServer.id.Equals(s.id))
                 {
-                    AddListViewItem(ICON_FILLED, i.ToString(), s.sponsor, s.name, (int)distanceKm);
+                    AddListViewItem(ICON_FILLED, i.ToString(), s.sponsor, s.name, (int)distanceMiles);
                 }
                 else
                 {
-                    AddListViewItem(ICON, i.ToString(), s.sponsor, s.name, (int)distanceKm);
+                    AddListViewItem(ICON, i.ToString(), s.sponsor, s.name, (int)distanceMiles);
                 }
 
                 // Yields after indices 0, 3, 6 and so on, so large lists spread over several
@@ -223,7 +224,6 @@ namespace Jalvevan.UI.ServerSelection
 
         private void AddListViewItem(string imageKey, string id, string name, string location, int distance)
         {
-            // The distance is computed by DistanceTo but labelled with the MILES text.
             string distanceString = LocalizationText.GetText(LocalizationText.Keys.MILES);
             ListViewItem item = CreateListViewItem(imageKey, id, name, location, string.Format("{0} {1}", distance, distanceString));
             this.ListView.Items.Add(item);
