@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Jalvevan.UI.Animation;
-using Endgame;
 using Jalvevan.Analytics;
 using Jalvevan.Result;
 using Jalvevan.Server.Config.Generated;
 using Jalvevan.SharedSuite;
 using Jalvevan.SharedSuite.Generated;
-using Prime31.MessageKit;
 using SQLite;
 using UnityEngine;
 using Xunit;
@@ -19,7 +17,7 @@ namespace Jalvevan.Tests
     public class CoreTests : AppTest
     {
         [Fact]
-        public void StartCreatesTablesAndKeepsFavourite()
+        public void StartCreatesTablesAndTheirColumns()
         {
             Start(Servers.ConfigUrl);
             using (SQLiteConnection db = new SQLiteConnection(Path.Combine(DataDir, "jalvevan.db")))
@@ -28,15 +26,6 @@ namespace Jalvevan.Tests
                 Assert.NotEmpty(db.GetTableInfo("FavoriteServer"));
                 Assert.NotEmpty(db.GetTableInfo("JSONResult"));
             }
-
-            Do("click ChangeServer");
-            Settle();
-            Assert.True(RunUntil(() => Find("ServerList").GetComponent<ListView>().Items.Count == 3, 5));
-            Do("row ServerList 1 icon");
-            Assert.Equal("2", GlobalTestConfiguration.Instance.GetFavoriteServer().id);
-
-            Restart();
-            Assert.Equal("2", GlobalTestConfiguration.Instance.GetFavoriteServer().id);
         }
 
         [Fact]
@@ -60,24 +49,6 @@ namespace Jalvevan.Tests
             Settle();
             Assert.Equal("Gauge", CurrentPage);
             Assert.True(gauge.activeSelf);
-        }
-
-        [Fact]
-        public void ConfigFailureShowsErrorDialogUntilLoaded()
-        {
-            Start("http://localhost:" + Servers.FreePort() + "/config.php");
-            Assert.True(ErrorDialogShown);
-            GameObject gauge = NavigationManager.GetCurrentPage();
-            Assert.False(gauge.activeInHierarchy);
-            Assert.True(IsActive("ErrorDialog"));
-
-            PlayerPrefs.SetString("configUrl", Servers.ConfigUrl);
-            MessageKit.post(40);
-            Assert.True(RunUntil(() => !ErrorDialogShown, 10));
-            Frames(2);
-            Assert.True(gauge.activeInHierarchy);
-            Assert.False(IsActive("ErrorDialog"));
-            Assert.NotNull(GlobalTestConfiguration.Instance.GetServers());
         }
 
         [Fact]

@@ -43,7 +43,8 @@ namespace Jalvevan.Tests
             Assert.True(RunUntil(() => GlobalTestConfiguration.Instance.GetServers().server.Length == 1, 10));
             Assert.Equal(server, GlobalTestConfiguration.Instance.GetServers().server[0].host);
 
-            // The saved values come back in the inputs.
+            // The saved values come back in the inputs of a page opened after a restart.
+            Restart();
             OpenDebugPage();
             Assert.Equal(server, Find("ServerUrl").GetComponent<TMPro.TMP_InputField>().text);
         }

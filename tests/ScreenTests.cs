@@ -106,6 +106,10 @@ namespace Jalvevan.Tests
 
             Restart();
             Assert.Equal("2", Global.GetFavoriteServer().id);
+            // A test from the gauge goes to the favourite (the slow server auto selection avoids).
+            Do("click Go");
+            Assert.True(RunUntil(() => Global.GetResultPersistenceManager().LoadResults(1).Any() && IsActive("Go(Clone)"), 20));
+            Assert.Equal(2, Global.GetResultPersistenceManager().LoadResults(1).Single().ServerId);
             OpenServers();
             Assert.Equal(new[] { "icon", "icon_filled", "icon" }, List("ServerList").Items.Cast<ListViewItem>().Select(i => i.ImageKey));
 

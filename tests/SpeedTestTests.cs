@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 using Jalvevan.Analytics;
 using Jalvevan.Server.Config.Generated;
@@ -57,11 +58,22 @@ namespace Jalvevan.Tests
         public void GaugeClickRunsStoresAndUploadsATest()
         {
             Start(Servers.ConfigUrl);
-            Do("click Go");
-            Assert.False(LinkEnabled);
-            Do("click Go");
-            Assert.True(RunUntil(() => IsActive("Go(Clone)") && Hit("Test Complete - Uploaded"), 20));
-            Frames(3);
+            // The in-process result server prints each body it receives.
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Do("click Go");
+                Assert.False(LinkEnabled);
+                Do("click Go");
+                Assert.True(RunUntil(() => IsActive("Go(Clone)") && Hit("Test Complete - Uploaded"), 20));
+                Frames(3);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
 
             Assert.Matches(@"^\d+$", Header("Latency").NumbersValue.text);
             Assert.Matches(@"^\d+\.\d\d$", Header("Download").NumbersValue.text);
@@ -87,6 +99,16 @@ namespace Jalvevan.Tests
                 Assert.False(string.IsNullOrEmpty(section));
             }
             Assert.Null(json.Exceptions);
+
+            string line = Assert.Single(output.ToString().Split('\n'), l => l.StartsWith("result from "));
+            using (JsonDocument body = JsonDocument.Parse(line.Substring(line.IndexOf('{'))))
+            {
+                Assert.Equal(result.Guid, body.RootElement.GetProperty("guid").GetString());
+                foreach (string section in new[] { "app", "device", "user", "config", "start", "end", "latency", "download", "upload", "packetLoss" })
+                {
+                    Assert.Equal(JsonValueKind.Object, body.RootElement.GetProperty(section).ValueKind);
+                }
+            }
 
             Assert.True(Hit("category=serverSearch action=findServerSuccess label=" + chosen.id));
             Assert.Single(Hits, h => h.Contains("Test Begin") && h.Contains(chosen.sponsor));
