@@ -1,4 +1,3 @@
-using UnityEngine;
 using UnityEngine.EventSystems;
 using Prime31.MessageKit;
 using Jalvevan;

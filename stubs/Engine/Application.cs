@@ -124,10 +124,9 @@ namespace UnityEngine
     /// <summary>A 1920x1080 monitor; the window size is what SetResolution last asked for.</summary>
     public static class Screen
     {
-        static int w = 1920, h = 1080;
+        static int h = 1080;
 
         public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080 }; } }
-        public static int width { get { return w; } }
         public static int height { get { return h; } }
         public static bool fullScreen { get; set; }
 
@@ -135,7 +134,6 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Console.WriteLine("SetResolution " + width + "x" + height + " fullscreen=" + fullscreen);
-            w = width;
             h = height;
             fullScreen = fullscreen;
         }
@@ -196,11 +194,6 @@ namespace UnityEngine
                 Values[key] = value ?? "";
                 Write();
             }
-        }
-
-        public static bool HasKey(string key)
-        {
-            lock (sync) return Values.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -309,26 +302,21 @@ namespace UnityEngine
     public static class Time
     {
         static float dt;
-        static float now;
         static int frames;
 
         /// <summary>Length of the current frame in seconds.</summary>
         public static float deltaTime { get { return dt; } }
-        /// <summary>Seconds of frame time at the start of this frame.</summary>
-        public static float time { get { return now; } }
         internal static int frameCount { get { return frames; } }
 
         internal static void BeginFrame(float deltaTime)
         {
             dt = deltaTime;
-            now += deltaTime;
             frames++;
         }
 
         internal static void ResetState()
         {
             dt = 0;
-            now = 0;
             frames = 0;
         }
     }

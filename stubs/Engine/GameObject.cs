@@ -18,21 +18,9 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
-        public GameObject gameObject { get { return this; } }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, true)
         {
-        }
-
-        /// <summary>A new active object in the scene with the given components (Awake/OnEnable run).</summary>
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components)
-                AddComponent(t);
         }
 
         internal GameObject(string name, bool register)
@@ -111,13 +99,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in ComponentsSnapshot())
-                if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -178,12 +159,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner?.transform; } }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         internal override string GetName() { return owner != null ? owner.name : base.GetName(); }
         internal override void SetName(string value)
         {
@@ -191,10 +166,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
         /// <summary>Called on a clone after Instantiate remapped its references.</summary>
         internal virtual void OnCloned()

@@ -126,9 +126,7 @@ public class JSONObject
     }
 
     public void AddField(string name, string val) { AddField(name, val == null ? nullJO : CreateStringObject(val)); }
-    public void AddField(string name, bool val) { AddField(name, Create(val)); }
     public void AddField(string name, long val) { AddField(name, Create(val)); }
-    public void AddField(string name, double val) { AddField(name, Create(val)); }
 
     /// <summary>The first field with this name, or null.</summary>
     public JSONObject GetField(string name)

@@ -81,11 +81,6 @@ namespace Endgame
             lock (this) items.Add(item);
         }
 
-        public bool Remove(ListViewItem item)
-        {
-            lock (this) return items.Remove(item);
-        }
-
         public void Clear()
         {
             lock (this) items.Clear();
@@ -110,8 +105,6 @@ namespace Endgame
     public class ColumnHeaderCollection
     {
         readonly List<ColumnHeader> headers = new List<ColumnHeader>();
-
-        public int Count { get { return headers.Count; } }
 
         public void Add(ColumnHeader header)
         {

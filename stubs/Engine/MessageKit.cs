@@ -91,7 +91,6 @@ namespace Prime31.MessageKit
         static readonly ObserverTable<Action<T, U>> observers = new ObserverTable<Action<T, U>>();
 
         public static void addObserver(int messageType, Action<T, U> handler) { observers.Add(messageType, handler); }
-        public static void removeObserver(int messageType, Action<T, U> handler) { observers.Remove(messageType, handler); }
 
         public static void post(int messageType, T firstParam, U secondParam)
         {

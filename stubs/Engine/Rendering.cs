@@ -117,11 +117,6 @@ namespace UnityEngine
     /// <summary>The text of a resource file.</summary>
     public sealed class TextAsset : Object
     {
-        public TextAsset()
-        {
-            text = "";
-        }
-
         public TextAsset(string text)
         {
             this.text = text;

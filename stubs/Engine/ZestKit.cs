@@ -10,14 +10,11 @@ namespace Prime31.ZestKit
     {
         void start();
         void stop(bool bringToCompletion = false, bool bringToCompletionImmediately = false);
-        bool isRunning();
     }
 
     public interface ITween<T> : ITweenable
     {
         ITween<T> setCompletionHandler(Action<ITween<T>> completionHandler);
-        /// <summary>Start value; without it the tween starts from the target's value at start().</summary>
-        ITween<T> setFrom(T from);
     }
 
     public interface ITweenTarget<T>
@@ -56,7 +53,6 @@ namespace Prime31.ZestKit
         readonly T to;
         readonly float duration;
         T from;
-        bool hasFrom;
         float elapsed;
         Action<ITween<T>> completionHandler;
         internal volatile bool running;
@@ -76,17 +72,10 @@ namespace Prime31.ZestKit
             return this;
         }
 
-        public ITween<T> setFrom(T from)
-        {
-            this.from = from;
-            hasFrom = true;
-            return this;
-        }
-
-        /// <summary>Starts (or restarts) the tween; it advances each frame.</summary>
+        /// <summary>Starts (or restarts) the tween from the target's value; it advances each frame.</summary>
         public void start()
         {
-            if (!hasFrom) from = target.getTweenedValue();
+            from = target.getTweenedValue();
             elapsed = 0;
             running = true;
             ZestKit.instance.Add(this);
@@ -103,11 +92,6 @@ namespace Prime31.ZestKit
                 target.setTweenedValue(to);
                 completionHandler?.Invoke(this);
             }
-        }
-
-        public bool isRunning()
-        {
-            return running;
         }
 
         object ITicking.TargetObject { get { return target.getTargetObject(); } }

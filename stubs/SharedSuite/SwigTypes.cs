@@ -23,11 +23,6 @@ namespace Jalvevan.SharedSuite.Generated
                 libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
             }
         }
-
-        internal static HandleRef getCPtr(SWIGTYPE_p_Ralretix__OpResultT_Ralretix__Config__Server_const_t obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
-        }
     }
 
     public class SWIGTYPE_p_Ralretix__OpResultT_Ralretix__ServerConnection_t
@@ -47,11 +42,6 @@ namespace Jalvevan.SharedSuite.Generated
             {
                 libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
             }
-        }
-
-        internal static HandleRef getCPtr(SWIGTYPE_p_Ralretix__OpResultT_Ralretix__ServerConnection_t obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
         }
     }
 
@@ -73,11 +63,6 @@ namespace Jalvevan.SharedSuite.Generated
                 libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
             }
         }
-
-        internal static HandleRef getCPtr(SWIGTYPE_p_Ralretix__OpResultT_std__string_t obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
-        }
     }
 
     public class SWIGTYPE_p_boost__optionalT_Ralretix__Config__ConnectionStrategy__Scope_t
@@ -98,31 +83,11 @@ namespace Jalvevan.SharedSuite.Generated
                 libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
             }
         }
-
-        internal static HandleRef getCPtr(SWIGTYPE_p_boost__optionalT_Ralretix__Config__ConnectionStrategy__Scope_t obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
-        }
     }
 
     public class SWIGTYPE_p_boost__optionalT_boost__property_tree__ptree_R_t
     {
         private readonly HandleRef swigCPtr;
-        private readonly bool swigCMemOwn;
-
-        internal SWIGTYPE_p_boost__optionalT_boost__property_tree__ptree_R_t(IntPtr cPtr, bool cMemoryOwn)
-        {
-            swigCPtr = new HandleRef(this, cPtr);
-            swigCMemOwn = cMemoryOwn;
-        }
-
-        ~SWIGTYPE_p_boost__optionalT_boost__property_tree__ptree_R_t()
-        {
-            if (swigCMemOwn)
-            {
-                libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
-            }
-        }
 
         internal static HandleRef getCPtr(SWIGTYPE_p_boost__optionalT_boost__property_tree__ptree_R_t obj)
         {
@@ -183,21 +148,6 @@ namespace Jalvevan.SharedSuite.Generated
     public class SWIGTYPE_p_boost__shared_ptrT_Ralretix__ConnectionStrategy_t
     {
         private readonly HandleRef swigCPtr;
-        private readonly bool swigCMemOwn;
-
-        internal SWIGTYPE_p_boost__shared_ptrT_Ralretix__ConnectionStrategy_t(IntPtr cPtr, bool cMemoryOwn)
-        {
-            swigCPtr = new HandleRef(this, cPtr);
-            swigCMemOwn = cMemoryOwn;
-        }
-
-        ~SWIGTYPE_p_boost__shared_ptrT_Ralretix__ConnectionStrategy_t()
-        {
-            if (swigCMemOwn)
-            {
-                libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
-            }
-        }
 
         internal static HandleRef getCPtr(SWIGTYPE_p_boost__shared_ptrT_Ralretix__ConnectionStrategy_t obj)
         {
@@ -208,21 +158,6 @@ namespace Jalvevan.SharedSuite.Generated
     public class SWIGTYPE_p_boost__shared_ptrT_Ralretix__ILock_t
     {
         private readonly HandleRef swigCPtr;
-        private readonly bool swigCMemOwn;
-
-        internal SWIGTYPE_p_boost__shared_ptrT_Ralretix__ILock_t(IntPtr cPtr, bool cMemoryOwn)
-        {
-            swigCPtr = new HandleRef(this, cPtr);
-            swigCMemOwn = cMemoryOwn;
-        }
-
-        ~SWIGTYPE_p_boost__shared_ptrT_Ralretix__ILock_t()
-        {
-            if (swigCMemOwn)
-            {
-                libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
-            }
-        }
 
         internal static HandleRef getCPtr(SWIGTYPE_p_boost__shared_ptrT_Ralretix__ILock_t obj)
         {
@@ -233,21 +168,6 @@ namespace Jalvevan.SharedSuite.Generated
     public class SWIGTYPE_p_boost__shared_ptrT_Ralretix__ResolverCache_t
     {
         private readonly HandleRef swigCPtr;
-        private readonly bool swigCMemOwn;
-
-        internal SWIGTYPE_p_boost__shared_ptrT_Ralretix__ResolverCache_t(IntPtr cPtr, bool cMemoryOwn)
-        {
-            swigCPtr = new HandleRef(this, cPtr);
-            swigCMemOwn = cMemoryOwn;
-        }
-
-        ~SWIGTYPE_p_boost__shared_ptrT_Ralretix__ResolverCache_t()
-        {
-            if (swigCMemOwn)
-            {
-                libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
-            }
-        }
 
         internal static HandleRef getCPtr(SWIGTYPE_p_boost__shared_ptrT_Ralretix__ResolverCache_t obj)
         {
@@ -273,11 +193,6 @@ namespace Jalvevan.SharedSuite.Generated
                 libooklasuitePINVOKE.delete_pointer(swigCPtr.Handle);
             }
         }
-
-        internal static HandleRef getCPtr(SWIGTYPE_p_std__dequeT_Ralretix__ConnectionSample_t obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
-        }
     }
 
     /// <summary>
@@ -292,11 +207,6 @@ namespace Jalvevan.SharedSuite.Generated
         {
             swigCPtr = new HandleRef(this, cPtr);
             swigCMemOwn = cMemoryOwn;
-        }
-
-        internal static HandleRef getCPtr(DequeConnectionStatsPtr obj)
-        {
-            return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
         }
 
         ~DequeConnectionStatsPtr()

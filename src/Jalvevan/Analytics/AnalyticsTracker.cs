@@ -9,13 +9,9 @@ namespace Jalvevan.Analytics
     {
         void addAttribute(string key, string value);
 
-        void addAttributes(Dictionary<string, string> attrs);
-
         void addEvent(string evt);
 
         void addEvent(string evt, Dictionary<string, string> attrs);
-
-        void addTiming(string category, string name, long timing);
 
         string getAttributeValue(string key);
 
