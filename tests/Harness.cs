@@ -178,6 +178,23 @@ namespace Jalvevan.Tests
             Frames(3);
         }
 
+        /// <summary>Runs body with standard output (the host's and the in-process servers' prints) going to a writer; returns what was printed.</summary>
+        protected static string Output(Action<StringWriter> body)
+        {
+            StringWriter output = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                body(output);
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return output.ToString();
+        }
+
         /// <summary>Runs frames until the page transitions are over.</summary>
         protected void Settle()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Jalvevan.Atomic;
 using Jalvevan.Store.DataModel;
@@ -90,20 +89,13 @@ namespace Jalvevan.Tests
         {
             Start(Servers.ConfigUrl);
             // Visible text "Privacy Terms About": 7 is the space between two links, 15 is in "About".
-            StringWriter output = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = Output(printed =>
             {
                 Do("click About 7");
-                Assert.DoesNotContain("OpenURL", output.ToString());
+                Assert.DoesNotContain("OpenURL", printed.ToString());
                 Do("click About 15");
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            Assert.Single(output.ToString().Split('\n'), l => l.Trim() == "OpenURL https://www.vendor.example");
+            });
+            Assert.Single(output.Split('\n'), l => l.Trim() == "OpenURL https://www.vendor.example");
             Assert.Single(Hits, h => h.Contains("category=About Page action=Link Tap label=https://www.vendor.example"));
         }
 

@@ -71,7 +71,7 @@ namespace Jalvevan.Tests
             Start(Servers.ConfigUrl);
             OpenServers();
             Assert.Equal(new[] { "Tulip Net", "Gaufre Telecom", "Spree Fiber" }, Column("ServerList", 0));
-            // Amsterdam to Berlin is about 577 km: the row shows miles.
+            // Amsterdam to Berlin is about 576 km: the row shows miles.
             Assert.Equal("357 miles", Column("ServerList", 2)[2]);
 
             Do("column ServerList 0");

@@ -59,21 +59,14 @@ namespace Jalvevan.Tests
         {
             Start(Servers.ConfigUrl);
             // The in-process result server prints each body it receives.
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = Output(_ =>
             {
                 Do("click Go");
                 Assert.False(LinkEnabled);
                 Do("click Go");
                 Assert.True(RunUntil(() => IsActive("Go(Clone)") && Hit("Test Complete - Uploaded"), 20));
                 Frames(3);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
 
             Assert.Matches(@"^\d+$", Header("Latency").NumbersValue.text);
             Assert.Matches(@"^\d+\.\d\d$", Header("Download").NumbersValue.text);
@@ -100,7 +93,7 @@ namespace Jalvevan.Tests
             }
             Assert.Null(json.Exceptions);
 
-            string line = Assert.Single(output.ToString().Split('\n'), l => l.StartsWith("result from "));
+            string line = Assert.Single(output.Split('\n'), l => l.StartsWith("result from "));
             using (JsonDocument body = JsonDocument.Parse(line.Substring(line.IndexOf('{'))))
             {
                 Assert.Equal(result.Guid, body.RootElement.GetProperty("guid").GetString());
