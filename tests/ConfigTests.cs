@@ -54,14 +54,22 @@ namespace Jalvevan.Tests
             Assert.Equal((int)GPSLocation.LocationSource.LOCATION_SOURCE_IP, location.locationSrc);
         }
 
+        /// <summary>A client latitude that does not parse leaves no location; the next good load sets it.</summary>
         [Fact]
         public void FileUrlLoadsConfig()
         {
-            Start(new Uri(Servers.ConfigPath).AbsoluteUri);
+            string file = Path.Combine(DataDir, "config.xml");
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllText(file, File.ReadAllText(Servers.ConfigPath).Replace("lat=\"52.3676\" lon=\"4.9041\" isp", "lat=\"north\" lon=\"4.9041\" isp"));
+            Start(new Uri(file).AbsoluteUri);
             Assert.False(ErrorDialogShown);
             Assert.Equal(3, Config.GetServers().server.Length);
             Assert.Equal("localhost:" + Servers.Ports[2], Config.GetServers().server[2].host);
             Assert.Equal("0.0.0.0", Config.GetServerConfigClient().ip);
+            Assert.Null(Config.Location);
+
+            Reload(Servers.ConfigUrl, "", false);
+            Assert.Equal(52.3676, Config.Location.latitude);
         }
 
         /// <summary>

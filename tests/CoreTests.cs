@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Assets.Jalvevan.UI.Animation;
 using Jalvevan.Analytics;
 using Jalvevan.Result;
@@ -71,6 +72,34 @@ namespace Jalvevan.Tests
 
             AnalyticsFactory.addEvent("openScreen", new Dictionary<string, string> { { "screenName", "results" }, { "installDate", "d1" } });
             Assert.Equal("screen name=results cd18=d1", Hits.Last());
+
+            // The results go to their custom metrics.
+            AnalyticsFactory.addEvent("uploadTest", new Dictionary<string, string> { { "resultDownload", "10" }, { "resultUpload", "20" }, { "resultPing", "5" } });
+            Assert.Equal("event category=Jalvevan action=Test Complete - Uploaded label= cm1=10 cm2=20 cm3=5 cm8=1", Hits.Last());
+
+            // Messages and timings added from worker threads while frames send the hits are all sent.
+            AnalyticsTrackerGA tracker = (AnalyticsTrackerGA)AnalyticsFactory.Tracker;
+            Barrier together = new Barrier(4);
+            Thread[] loggers = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+            {
+                together.SignalAndWait();
+                for (int i = 0; i < 2000; i++)
+                {
+                    tracker.addTiming("worker", "step", i);
+                }
+                for (int i = 0; i < 2000; i++)
+                {
+                    tracker.logMessage("worker message");
+                }
+            })).ToArray();
+            Array.ForEach(loggers, t => t.Start());
+            while (loggers.Any(t => t.IsAlive))
+            {
+                Frames(1);
+            }
+            List<string> hits = Hits;
+            Assert.Equal(8000, hits.Count(h => h.Contains("action=worker message")));
+            Assert.Equal(8000, hits.Count(h => h.StartsWith("timing category=worker")));
         }
 
         [Fact]
@@ -120,6 +149,9 @@ namespace Jalvevan.Tests
             Assert.Equal("server", upload["primary"].str);
         }
 
+        /// <summary>One factory for every request: each takes its own timeout.</summary>
+        static readonly HttpFactory Factory = new HttpFactory();
+
         [Fact]
         public void HttpFactoryReportsOutcomes()
         {
@@ -143,13 +175,19 @@ namespace Jalvevan.Tests
             Assert.Equal(-1, refused.error().code);
             Assert.False(string.IsNullOrEmpty(refused.error().description));
             Assert.Equal("", refused.contentText());
+
+            // Port 2 answers pings 40 ms late: a 5 ms timeout ends the request first.
+            IResponse late = Send("http://localhost:" + Servers.Ports[1] + "/latency.txt", Method.GET, null, 5);
+            Assert.False(late.success());
+            Assert.Equal(-1, late.responseCode());
+            Assert.Equal(-1, late.error().code);
         }
 
-        /// <summary>One request through a new factory (its client takes a timeout only before its first send).</summary>
-        static IResponse Send(string url, Method method, string body)
+        /// <summary>One request through the shared factory.</summary>
+        static IResponse Send(string url, Method method, string body, long timeout = 5000)
         {
             Capture handler = new Capture();
-            IRequest request = new HttpFactory().createRequest(handler, 5000);
+            IRequest request = Factory.createRequest(handler, timeout);
             request.setMethod(method);
             request.setUrl(url);
             if (body != null)

@@ -135,7 +135,11 @@ namespace Jalvevan.Tests
         public void ResultsPageShowsTotalsAndNewestFirst()
         {
             Start(Servers.ConfigUrl);
-            JalvevanResult old = Save(2, 1000000);
+            JalvevanResult old = Save(2, 1000000, r =>
+            {
+                r.DownloadSamples = new[] { new ThroughputSample(500, 62500) };
+                r.UploadSamples = new[] { new ThroughputSample(250, 9000), new ThroughputSample(500, 20000) };
+            });
             JalvevanResult newest = Save(0, 4500000);
             JalvevanResult middle = Save(1, 2000000);
             OpenResults();
@@ -147,6 +151,11 @@ namespace Jalvevan.Tests
                 List("ResultsList").Items.Cast<ListViewItem>().Select(i => ((JalvevanResult)i.Tag).Id));
             Assert.Equal(new[] { "36.00", "16.00", "8.00" }, Column("ResultsList", 1));
             Assert.Equal(newest.StartedDate.ToString("MMM dd, yyyy H:mm"), Column("ResultsList", 0)[0]);
+
+            // The throughput samples come back from the database.
+            JalvevanResult stored = Global.GetResultPersistenceManager().LoadResults(3).Single(r => r.Id == old.Id);
+            Assert.Equal(62500, Assert.Single(stored.DownloadSamples).getTotalBytes());
+            Assert.Equal(new long[] { 250, 500 }, stored.UploadSamples.Select(sample => sample.getElapsedTimeMillis()));
         }
 
         [Fact]

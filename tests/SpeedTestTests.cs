@@ -1,11 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using Jalvevan.Analytics;
 using Jalvevan.Server.Config.Generated;
+using Jalvevan.SharedSuite;
 using Jalvevan.Store.DataModel;
+using Jalvevan.Util;
+using Prime31.MessageKit;
 using UnityEngine;
 using Xunit;
 
@@ -106,6 +110,48 @@ namespace Jalvevan.Tests
             Assert.True(Hit("category=serverSearch action=findServerSuccess label=" + chosen.id));
             Assert.Single(Hits, h => h.Contains("Test Begin") && h.Contains(chosen.sponsor));
             Assert.Single(Hits, h => h.Contains("Test Complete - On Device") && h.Contains(chosen.sponsor));
+        }
+
+        /// <summary>
+        /// Two runs announced before the collector's first base task has started each keep their own
+        /// record.
+        /// </summary>
+        [Fact]
+        public void RunsAnnouncedTogetherKeepTheirOwnRecords()
+        {
+            Start(Servers.ConfigUrl);
+            GlobalTestConfiguration.Instance.SetSelectedServer(Server("1", "Working", Servers.Ports[0]));
+            BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            object collector = typeof(GlobalConfiguration).GetField("resultCollector", field).GetValue(Find("Global").GetComponent<GlobalConfiguration>());
+            var executor = (Executors.IExecutor)collector.GetType().GetField("executor", field).GetValue(collector);
+            using (ManualResetEventSlim gate = new ManualResetEventSlim())
+            {
+                executor.Submit(new Gate(gate));
+                TestRunner first = new TestRunner();
+                TestRunner second = new TestRunner();
+                MessageKit<TestRunner>.post((int)Notifications.TestRunnerReady, first);
+                MessageKit<TestRunner>.post((int)Notifications.TestRunnerReady, second);
+                gate.Set();
+
+                var records = GlobalTestConfiguration.Instance.GetJSONResultPersistenceManager();
+                Assert.True(RunUntil(() => records.LoadResults(10).Count() == 2, 10));
+                Assert.Equal(new[] { first.TestGuid, second.TestGuid }.OrderBy(g => g), records.LoadResults(10).Select(r => r.Guid).OrderBy(g => g));
+            }
+        }
+
+        class Gate : Executors.ICallable<bool>
+        {
+            readonly ManualResetEventSlim gate;
+
+            public Gate(ManualResetEventSlim gate)
+            {
+                this.gate = gate;
+            }
+
+            public bool Call()
+            {
+                return gate.Wait(10000);
+            }
         }
 
         /// <summary>

@@ -419,7 +419,6 @@ namespace Jalvevan
             GlobalTestConfiguration.Instance.FavoriteChanged -= saveFavorite;
             System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged -= onNetworkChanged;
             System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= onNetworkChanged;
-            GoogleAnalytics.StopSession();
             if (connection != null)
             {
                 connection.Close();
@@ -429,6 +428,8 @@ namespace Jalvevan
             {
                 AnalyticsFactory.addEvent("closeApp");
             }
+            // Stopped after the closeApp event, so that event still has a live session.
+            GoogleAnalytics.StopSession();
             if (configRetriever != null)
             {
                 configRetriever.Cancel();

@@ -387,6 +387,8 @@ namespace Jalvevan
                     }
                     catch (FormatException)
                     {
+                        // No half-filled location stays, so a later load can still fill it in.
+                        location = null;
                         AnalyticsFactory.Tracker.logMessage("Unable parse location lat/lon " + client.lat + "/" + client.lon);
                     }
 

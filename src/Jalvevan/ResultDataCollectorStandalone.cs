@@ -121,15 +121,15 @@ namespace Jalvevan
             context.PacketLoss = new ResultPacketLoss();
 
             wasSuspended = false;
+            // Set before the task is queued, so an error or cancel that comes before it runs
+            // still clears the flag.
+            isCollectionInProgress = true;
+            // Captured when the task is submitted, so a later TestRunnerReady does not redirect
+            // this run's base task to the newer context.
+            var c = context;
 
             executor.Submit<CollectorContext>(new CollectorCallable(() =>
             {
-                // Set inside the task, so the flag becomes true only once the executor actually
-                // starts this run.
-                isCollectionInProgress = true;
-                // Read when the task runs, not when it is submitted. If another TestRunnerReady
-                // lands before this task starts, the newer context is used.
-                var c = context;
                 var json = c.JSON;
 
                 // Collect and save base result
@@ -156,7 +156,7 @@ namespace Jalvevan
                 var resultConfig = ResultDataCollectorHelper.CreateResultConfig(
                   GlobalTestConfiguration.Instance.ConfigRetrievedTime,
                   GlobalTestConfiguration.Instance.GetCurrentSelectedServerMethod(),
-                  context.Server,
+                  c.Server,
                   c.Config,
                   c.Client
                   );
@@ -166,10 +166,9 @@ namespace Jalvevan
                 // true also resolves the adapter that routes to the configured client IP; the end
                 // section passes false and skips that lookup.
                 updateStartEnd(resultStartEnd, c.Location, true);
-                context.Start = resultStartEnd;
+                c.Start = resultStartEnd;
 
-                // Writes through the captured jsonResult rather than json, which is the same
-                // object only while context is unchanged.
+                // jsonResult is the same object as json: both belong to this run's context.
                 jsonResult.Start = resultStartEnd.AsJSON(MAX_DEPTH).Print(false);
 
                 // The first save of this record. Later stages call UpdateResult on the same
@@ -401,12 +400,19 @@ namespace Jalvevan
                 try
                 {
                     IPAddress ipAdd = IPAddress.Parse(serverIP);
-                    // IPv4 addresses use GetBestInterface; any other family uses
-                    // GetBestInterfaceEx.
+                    // IPv4 addresses use GetBestInterface, which takes the address value (network
+                    // byte order); any other family uses GetBestInterfaceEx, which takes a socket
+                    // address structure.
                     if (ipAdd.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
-                        GetBestInterface(ipAdd.GetAddressBytes(), out ipindex);
+                        GetBestInterface(BitConverter.ToUInt32(ipAdd.GetAddressBytes(), 0), out ipindex);
                     else
-                        GetBestInterfaceEx(ipAdd.GetAddressBytes(), out ipindex);
+                    {
+                        SocketAddress socketAddress = new IPEndPoint(ipAdd, 0).Serialize();
+                        byte[] sockaddr = new byte[socketAddress.Size];
+                        for (int i = 0; i < sockaddr.Length; i++)
+                            sockaddr[i] = socketAddress[i];
+                        GetBestInterfaceEx(sockaddr, out ipindex);
+                    }
 
                     if (ipindex == -1)
                     {
@@ -442,10 +448,10 @@ namespace Jalvevan
             }
         }
         [DllImport(IPHLPAPI, EntryPoint = "GetBestInterface")]
-        private static extern UInt32 GetBestInterface(byte[] ipAddress, out int index);
+        private static extern UInt32 GetBestInterface(UInt32 ipAddress, out int index);
 
         [DllImport(IPHLPAPI, EntryPoint = "GetBestInterfaceEx")]
-        private static extern UInt32 GetBestInterfaceEx(byte[] ipAddress, out int index);
+        private static extern UInt32 GetBestInterfaceEx(byte[] sockaddr, out int index);
 
         private void updateApp(ResultApp app)
         {

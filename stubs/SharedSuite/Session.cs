@@ -59,9 +59,8 @@ namespace Jalvevan.SharedSuite.Generated
         }
 
         /// <summary>
-        /// Sends one request, made by the session's one ISession (created on first use: the
-        /// factory's HttpClient takes no new timeout after its first send). Returns the round trip
-        /// in µs, or -1 and the error when the request failed or its send threw.
+        /// Sends one request, made by the session's one ISession (created on first use). Returns
+        /// the round trip in µs, or -1 and the error when the request failed or its send threw.
         /// </summary>
         internal long send(Method method, string url, string payload, out Error error)
         {

@@ -168,9 +168,9 @@ namespace Jalvevan.Analytics
                     case "uploadTest":
                         ehb.SetEventCategory("Jalvevan")
                             .SetEventAction("Test Complete - Uploaded")
-                            .SetCustomDimension(safeVal<int>(CUSTOM_METRIC_STRING, "resultDownload"), safeVal<string>(attributes, "resultDownload"))
-                            .SetCustomDimension(safeVal<int>(CUSTOM_METRIC_STRING, "resultUpload"), safeVal<string>(attributes, "resultUpload"))
-                            .SetCustomDimension(safeVal<int>(CUSTOM_METRIC_STRING, "resultPing"), safeVal<string>(attributes, "resultPing"))
+                            .SetCustomMetric(safeVal<int>(CUSTOM_METRIC_STRING, "resultDownload"), safeVal<string>(attributes, "resultDownload"))
+                            .SetCustomMetric(safeVal<int>(CUSTOM_METRIC_STRING, "resultUpload"), safeVal<string>(attributes, "resultUpload"))
+                            .SetCustomMetric(safeVal<int>(CUSTOM_METRIC_STRING, "resultPing"), safeVal<string>(attributes, "resultPing"))
                             .SetCustomMetric(safeVal<int>(CUSTOM_METRIC_STRING, "testCompleteAndUploaded"), "1");
                         eventQueue.Enqueue(ehb);
                         break;
@@ -208,11 +208,13 @@ namespace Jalvevan.Analytics
 
         public void addTiming(string category, string name, long timing)
         {
-            // This enqueue and logMessage's enqueue are made outside the lock, unlike addEvent's.
-            timingQueue.Enqueue(new TimingHitBuilder()
-                                    .SetTimingCategory(category)
-                                    .SetTimingName(name)
-                                    .SetTimingInterval(timing));
+            lock (lockObject)
+            {
+                timingQueue.Enqueue(new TimingHitBuilder()
+                                        .SetTimingCategory(category)
+                                        .SetTimingName(name)
+                                        .SetTimingInterval(timing));
+            }
         }
 
         public string getAttributeValue(string key)
@@ -236,7 +238,10 @@ namespace Jalvevan.Analytics
             EventHitBuilder ehb = new EventHitBuilder();
             ehb.SetEventCategory("DevMetrics")
             .SetEventAction(message);
-            eventQueue.Enqueue(ehb);
+            lock (lockObject)
+            {
+                eventQueue.Enqueue(ehb);
+            }
         }
 
         void Update()

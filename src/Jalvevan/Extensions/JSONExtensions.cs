@@ -100,7 +100,8 @@ namespace Jalvevan.Extensions
         }
 
         /// <summary>
-        /// The JSON array (as JsonUtility.ToJson writes a T[]) read back; null for null or "".
+        /// A JSON array of JsonUtility objects read back; null for null or "". JsonUtility reads no
+        /// top-level array, so the array is read as the field of a wrapping object.
         /// </summary>
         public static T[] getJsonArray<T>(this string json)
         {
@@ -108,7 +109,13 @@ namespace Jalvevan.Extensions
             {
                 return null;
             }
-            return JsonUtility.FromJson<T[]>(json);
+            return JsonUtility.FromJson<JsonArray<T>>("{\"items\":" + json + "}").items;
+        }
+
+        [Serializable]
+        private class JsonArray<T>
+        {
+            public T[] items;
         }
     }
 }

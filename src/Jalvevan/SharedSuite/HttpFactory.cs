@@ -20,21 +20,15 @@ namespace Jalvevan.SharedSuite
         /// </summary>
         private List<HttpSession> httpSessions = new List<HttpSession>();
 
-        // Default http client
-        private HttpClient client = new HttpClient();
+        // Default http client; its own Timeout is never set, each request applies its timeout
+        private HttpClient client = new HttpClient() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
         /// <summary>
-        /// The client is shared by every request and session this factory makes, and each call
-        /// resets its Timeout. HttpClient throws if Timeout is changed after its first request has
-        /// started, so call this only before any sends.
+        /// The client is shared by every request and session this factory makes; the request gets
+        /// this timeout as its own.
         /// </summary>
         public override Jalvevan.SharedSuite.Generated.IRequest createRequest(Jalvevan.SharedSuite.Generated.IEventHandler eventHandler, long timeout)
         {
-            // if creating requests outside of an httpSession
-            // need to explicitly set the timeout, if inside a http session
-            // then it would use the borrowed client from there
-            client.Timeout = TimeSpan.FromMilliseconds(timeout);
-
             HttpRequest request = new HttpRequest(eventHandler, client, timeout);
             httpRequests.Add(request);
             return request;
@@ -42,9 +36,7 @@ namespace Jalvevan.SharedSuite
 
         public override Jalvevan.SharedSuite.Generated.ISession createSession(Jalvevan.SharedSuite.Generated.IEventHandler eventHandler, long timeout)
         {
-            // if creating HttpSessions, set a global timeout for requests from this sesion
-            client.Timeout = TimeSpan.FromMilliseconds(timeout);
-
+            // the session hands this timeout to each request it creates
             HttpSession httpSession = new HttpSession(client, eventHandler, timeout);
             httpSessions.Add(httpSession);
             return httpSession;

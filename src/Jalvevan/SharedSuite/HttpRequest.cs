@@ -2,6 +2,7 @@ using Jalvevan.SharedSuite.Generated;
 using System;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 
 namespace Jalvevan.SharedSuite
@@ -18,15 +19,16 @@ namespace Jalvevan.SharedSuite
         string uri;
         string postContent;
         string postContentType;
+        long timeout;
 
         /// <summary>
-        /// The timeout argument is not used here; the timeout comes from the shared client's
-        /// Timeout.
+        /// The timeout, in ms, applies to this request alone; the shared client is not changed.
         /// </summary>
         public HttpRequest(IEventHandler eventHandler, HttpClient client, long timeout)
         {
             this.client = client;
             this.eventHandler = eventHandler;
+            this.timeout = timeout;
 
             // Set the user agent for this jalvevan client
             WWWUtil.SetUserAgent(client);
@@ -40,6 +42,7 @@ namespace Jalvevan.SharedSuite
         /// </summary>
         public override void send()
         {
+            using var cancellation = new CancellationTokenSource(TimeSpan.FromMilliseconds(timeout));
             try
             {
                 HttpResponseMessage response = null;
@@ -50,7 +53,7 @@ namespace Jalvevan.SharedSuite
                 {
                     // .Result blocks the calling thread, so this must not run on the Unity main
                     // thread. Failures arrive wrapped in an AggregateException.
-                    response = client.GetAsync(uri).Result;
+                    response = client.GetAsync(uri, cancellation.Token).Result;
                 }
                 else if (method == HttpMethod.Post)
                 {
@@ -59,7 +62,7 @@ namespace Jalvevan.SharedSuite
                     // for POST requests.
                     request.Content = new StringContent(postContent, Encoding.UTF8, postContentType);
 
-                    response = client.SendAsync(request).Result;
+                    response = client.SendAsync(request, cancellation.Token).Result;
                 }
 
                 if (eventHandler != null)
@@ -76,12 +79,12 @@ namespace Jalvevan.SharedSuite
             }
             catch (AggregateException ae)
             {
-                // Only HttpRequestException failures are reported; others, such as a timeout
-                // cancellation, are rethrown to the caller.
+                // Other failures, such as a timeout cancellation, are reported as an
+                // HttpRequestException that wraps them.
                 HttpRequestException e = ae.InnerException as HttpRequestException;
                 if (e == null)
                 {
-                    throw;
+                    e = new HttpRequestException(ae.InnerException.Message, ae.InnerException);
                 }
                 if (eventHandler != null)
                 {

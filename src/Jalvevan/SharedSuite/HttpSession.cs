@@ -5,8 +5,7 @@ using System.Net.Http;
 namespace Jalvevan.SharedSuite
 {
     /// <summary>
-    /// Hands out requests that use the factory's client, so the session's timeout comes from the
-    /// client's Timeout set at creation.
+    /// Hands out requests that use the factory's client, each with the session's timeout.
     /// </summary>
     public class HttpSession : ISession
     {

@@ -141,26 +141,28 @@ namespace Jalvevan.SharedSuite
             {
                 return;
             }
-            // Unlike the other events, these Invoke calls are not guarded, so a throwing handler
-            // propagates into the suite.
+            // As in error, and unlike the stage events, these Invoke calls are not guarded, so a
+            // throwing handler propagates into the suite.
             TestEventIpLookup.Invoke(new string(serverIp.ToCharArray()), ipInfo);
         }
 
         public override void error(Suite suite, Error error)
         {
             string errorDescriptionStr = string.Empty;
+            JalvevanEngineException engineException;
             try
             {
                 // The description is copied into a new managed string; if the copy throws, the
-                // catch sends a generic message instead.
+                // catch sends a generic message instead. Listeners are called once, after it.
                 errorDescriptionStr = new string(error.description.ToCharArray());
-                TestEventErrored.Invoke(currentTestEvent, suite, new JalvevanEngineException(error.code, errorDescriptionStr));
+                engineException = new JalvevanEngineException(error.code, errorDescriptionStr);
             }
             catch (System.Exception)
             {
                 //this happens sometimes where "error.description" is VectorByte or null, so recover by sending a simple ex with what we have
-                TestEventErrored.Invoke(currentTestEvent, suite, new JalvevanEngineException(error.code, "test failed"));
+                engineException = new JalvevanEngineException(error.code, "test failed");
             }
+            TestEventErrored.Invoke(currentTestEvent, suite, engineException);
 
             if(!string.IsNullOrEmpty(errorDescriptionStr))
             {

@@ -13,8 +13,13 @@ namespace Assets.Jalvevan.Standalone
     {
         private void Awake()
         {
-            // Never unsubscribes, so the observer lives as long as the message registration.
+            // Removed again in OnDestroy.
             MessageKit.addObserver(21, onShareCSV);
+        }
+
+        void OnDestroy()
+        {
+            MessageKit.removeObserver(21, onShareCSV);
         }
 
         void onShareCSV()
@@ -92,7 +97,7 @@ namespace Assets.Jalvevan.Standalone
                     outfile.Write(csv.ToString());
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 var toast = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Toast"));
                 toast.transform.position = new Vector3(0, 10, -10);

@@ -160,8 +160,9 @@ namespace Jalvevan.Store.DataModel
         }
 
         /// <summary>
-        /// Reading goes through the getJsonArray extension, while writing uses JsonUtility, so the
-        /// stored format must match what that extension parses.
+        /// Reading goes through the getJsonArray extension, while writing joins each sample's
+        /// JsonUtility JSON into an array (JsonUtility writes no top-level array), so the stored
+        /// format must match what that extension parses.
         /// </summary>
         [Ignore]
         public ThroughputSample[] DownloadSamples
@@ -172,7 +173,7 @@ namespace Jalvevan.Store.DataModel
             }
             set
             {
-                this.downloadSamples = JsonUtility.ToJson(value);
+                this.downloadSamples = "[" + string.Join(",", value.Select(sample => JsonUtility.ToJson(sample))) + "]";
             }
         }
 
@@ -185,7 +186,7 @@ namespace Jalvevan.Store.DataModel
             }
             set
             {
-                this.uploadSamples = JsonUtility.ToJson(value);
+                this.uploadSamples = "[" + string.Join(",", value.Select(sample => JsonUtility.ToJson(sample))) + "]";
             }
         }
 
@@ -198,13 +199,15 @@ namespace Jalvevan.Store.DataModel
     }
 
     /// <summary>
-    /// Fields are private and not marked [SerializeField], so JsonUtility does not write them.
+    /// Fields are private and marked [SerializeField], so JsonUtility writes them.
     /// </summary>
     [Serializable]
     public class ThroughputSample
     {
+        [SerializeField]
         private long mElapsedTimeMillis;
 
+        [SerializeField]
         private long mTotalBytes;
 
         public ThroughputSample(long elapsedTimeMillis, long totalBytes)
