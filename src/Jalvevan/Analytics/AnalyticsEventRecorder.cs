@@ -25,12 +25,12 @@ namespace Jalvevan.Analytics
         {
             // Handlers are attached to each new runner as it is announced. The server is captured
             // at that point, so later events describe that runner's server.
-            MessageKit<TestRunner>.addObserver(10,
+            MessageKit<TestRunner>.addObserver((int)Notifications.TestRunnerReady,
                                                delegate (TestRunner runner)
                                                {
                                                    addHandlers(runner);
                                                });
-            MessageKit<JalvevanResult>.addObserver(20, onShare);
+            MessageKit<JalvevanResult>.addObserver(AppEvent.GAUGE_SHARE, onShare);
             MessageKit<JalvevanResult>.addObserver(25, onDelete);
             // The upload-failure message carries only the error text.
             MessageKit<string>.addObserver(60, onUploadFailed);

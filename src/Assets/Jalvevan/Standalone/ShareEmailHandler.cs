@@ -12,7 +12,7 @@ namespace Assets.Jalvevan.Standalone
         {
             loadEmailTemplate();
             // The template is loaded before subscribing, so it is ready before any result arrives.
-            MessageKit<JalvevanResult>.addObserver(20, onShareResult);
+            MessageKit<JalvevanResult>.addObserver(AppEvent.GAUGE_SHARE, onShareResult);
         }
 
         private string template;
@@ -87,7 +87,7 @@ namespace Assets.Jalvevan.Standalone
 
         void OnDestroy()
         {
-            MessageKit<JalvevanResult>.removeObserver(20, onShareResult);
+            MessageKit<JalvevanResult>.removeObserver(AppEvent.GAUGE_SHARE, onShareResult);
         }
     }
 }
