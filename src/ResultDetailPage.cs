@@ -39,7 +39,7 @@ public class ResultDetailPage : BasePage {
 	void Awake() {
 		Localize();
 		NavigationManager.AddPage( Assets.Jalvevan.UI.Animation.Pages.ResultDetail, gameObject, false );
-		NavigationManager.AddTransitionCallback( new NavigationManager.OnTransition( onTransition ) );
+		NavigationManager.AddTransitionCallback( onTransition );
 	}
 
 	void OnEnable() {
@@ -105,7 +105,7 @@ public class ResultDetailPage : BasePage {
 			AdditionalServersSection.SetActive( true );
 			ProviderLocationRoot.transform.position = new Vector3(ProviderLocationRoot.transform.position.x, -1f * ( result.DownloadSecondaryServers.Length * 6 ), ProviderLocationRoot.transform.position.z);
 			for( int i = 0; i < result.DownloadSecondaryServers.Length; i++ ) {
-				Jalvevan.Store.DataModel.SecondaryServer secondaryServer = result.DownloadSecondaryServers[ i ];
+				SecondaryServer secondaryServer = result.DownloadSecondaryServers[ i ];
 				GameObject newServer = Instantiate( AdditionalServerPrefab, AdditionalServersRoot.transform );
 				// Rows are offset by 6*i+3 from the prefab spot, so they come out at 3, 9, 15 and
 				// so on below it.

@@ -458,8 +458,7 @@ namespace Jalvevan
                 PlayerPrefs.DeleteAll();
             }
 
-            String newVersion = AppVersion.VERSION;
-            PlayerPrefs.SetString("version", newVersion);
+            PlayerPrefs.SetString("version", AppVersion.VERSION);
         }
 
         private void setupGaugeScale()

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Runtime.InteropServices;
 
 namespace Jalvevan
@@ -215,12 +214,11 @@ namespace Jalvevan
         {
             isCollectionInProgress = false;
 
-            JalvevanEngineException exception = ex;
             CollectorContext taskCollector = context;
             executor.Submit<CollectorContext>(new CollectorCallable(() =>
             {
                 var json = taskCollector.JSON;
-                taskCollector.Exceptions.Add(exception);
+                taskCollector.Exceptions.Add(ex);
                 json.Exceptions = taskCollector.Exceptions.AsJSON(MAX_DEPTH).Print(false);
                 MessageKit<JSONResult>.post((int)Notifications.ResultReady, json);
 
@@ -414,10 +412,6 @@ namespace Jalvevan
                         GetBestInterfaceEx(sockaddr, out ipindex);
                     }
 
-                    if (ipindex == -1)
-                    {
-                        string error = new Win32Exception(Marshal.GetLastWin32Error()).Message;
-                    }
                     // The adapter is matched by its IPv4 interface index, and loopback is skipped.
                     // Per-adapter exceptions are swallowed, so one failing adapter does not stop
                     // the search.

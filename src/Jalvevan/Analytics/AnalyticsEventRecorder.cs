@@ -118,7 +118,7 @@ namespace Jalvevan.Analytics
             // Every error reports failTest, whatever stage it came from.
             var attrs = createAttributes(server);
             attrs.Add("errorCode", ex.Code.ToString());
-            attrs.Add("message", ex.Message.ToString());
+            attrs.Add("message", ex.Message);
             AnalyticsFactory.addEvent("failTest", attrs);
         }
         #endregion

@@ -85,10 +85,10 @@ namespace Jalvevan.Store.DataModel
         /// Example: 12,500,000 B/s gives 100 Mbps.
         /// </summary>
         [Ignore]
-        public float DownloadMbps => (8f * (float) Download) / 1000000;
+        public float DownloadMbps => (8f * Download) / 1000000;
 
         [Ignore]
-        public float UploadMbps => (8f * (float) Upload) / 1000000;
+        public float UploadMbps => (8f * Upload) / 1000000;
 
         [Ignore]
         public float DownloadMB => (float) DownloadBytes / 1000000;
@@ -107,7 +107,7 @@ namespace Jalvevan.Store.DataModel
         /// received gives 5 percent.
         /// </summary>
         [Ignore]
-        public float PacketlossPercentage => PacketsSent == 0 ? 0 : ((float) (PacketsSent - PacketsReceived) / (float) PacketsSent) * 100;
+        public float PacketlossPercentage => PacketsSent == 0 ? 0 : ((float) (PacketsSent - PacketsReceived) / PacketsSent) * 100;
 
         /// <summary>
         /// Backed by the stored downloadSecondaryServers JSON string. Reading it returns null when

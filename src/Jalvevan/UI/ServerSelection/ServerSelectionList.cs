@@ -136,8 +136,7 @@ namespace Jalvevan.UI.ServerSelection
 
         private void resetFavoriteInList()
         {
-            IEnumerable itemEnumerator = ListView.Items;
-            foreach (ListViewItem item in itemEnumerator)
+            foreach (ListViewItem item in ListView.Items)
             {
                 if (item.ImageKey.Equals(ICON_FILLED))
                 {
