@@ -35,20 +35,20 @@ public class ChangeHostLink : MonoBehaviour, IPointerClickHandler {
 		isEnabled = false;
 		handCursor.enabled = false;
 
-		TextMeshPro n = GetComponent<TextMeshPro>();
-		n.color = new Color32( 255, 255, 255, 255 );
-		n.text = n.text.Replace( CLICKABLE_HINT, "" );
+		TextMeshPro label = GetComponent<TextMeshPro>();
+		label.color = new Color32( 255, 255, 255, 255 );
+		label.text = label.text.Replace( CLICKABLE_HINT, "" );
 	}
 
 	void show() {
 		isEnabled = true;
 		handCursor.enabled = true;
 
-		TextMeshPro n = GetComponent<TextMeshPro>();
-		n.color = new Color32( 28, 191, 255, 255 );
+		TextMeshPro label = GetComponent<TextMeshPro>();
+		label.color = new Color32( 28, 191, 255, 255 );
 		// Appends the hint unconditionally, so two show calls without a hide between them leave
 		// the sprite in the text twice.
-		n.text = n.text + CLICKABLE_HINT;
+		label.text = label.text + CLICKABLE_HINT;
 	}
 
 	void Start() {

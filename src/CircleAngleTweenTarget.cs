@@ -2,9 +2,9 @@ using Prime31.ZestKit;
 
 public class CircleAngleTweenTarget : AbstractTweenTarget<BuildCircleMesh, float> {
 
-	public CircleAngleTweenTarget( BuildCircleMesh mat )
+	public CircleAngleTweenTarget( BuildCircleMesh mesh )
 	{
-		_target = mat;
+		_target = mesh;
 	}
 
 	public override void setTweenedValue( float value )

@@ -151,8 +151,8 @@ public class TransitionDown : MonoBehaviour {
 		if ( movedDownAlready ) {
 			// Stops the fade-ins started in Update, so they do not fight the half-alpha reset
 			// below.
-			foreach ( ITweenable i in tweens ) {
-				i.stop( false, false );
+			foreach ( ITweenable tween in tweens ) {
+				tween.stop( false, false );
 			}
 			foreach ( TextMeshPro text in texts ) {
 				text.alpha = 0.5f;

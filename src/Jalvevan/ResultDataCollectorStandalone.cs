@@ -91,7 +91,7 @@ namespace Jalvevan
         /// Wires this collector to a new runner and queues the task that creates and saves the base
         /// result.
         /// </summary>
-        private void addHandlers(SharedSuite.TestRunner obj)
+        private void addHandlers(SharedSuite.TestRunner runner)
         {
             // Tasks left over from an earlier run are handed to the old executor, which still
             // finishes them because of FinishAll. New tasks go to a fresh queue, so they never
@@ -102,20 +102,20 @@ namespace Jalvevan
                 executor = new Executors.SingleThreadExecutor(Executors.ShutdownMode.FinishAll);
             }
 
-            obj.addEndHandler(this.onEnd);
-            obj.addErrorHandler(this.onError);
-            obj.addIpLookupHandler(this.onIpLookup);
+            runner.addEndHandler(this.onEnd);
+            runner.addErrorHandler(this.onError);
+            runner.addIpLookupHandler(this.onIpLookup);
 
             var jsonResult = new JSONResult();
-            jsonResult.Guid = obj.TestGuid;
+            jsonResult.Guid = runner.TestGuid;
 
             // One context per run. Handlers copy this reference before submitting, so a later run
             // replacing it does not redirect work already queued.
             context = new CollectorContext();
-            context.Server = obj.Server;
-            context.Config = obj.Config;
-            context.Client = obj.Client;
-            context.Location = obj.Location;
+            context.Server = runner.Server;
+            context.Config = runner.Config;
+            context.Client = runner.Client;
+            context.Location = runner.Location;
             context.JSON = jsonResult;
             context.PacketLoss = new ResultPacketLoss();
 
@@ -125,27 +125,27 @@ namespace Jalvevan
             isCollectionInProgress = true;
             // Captured when the task is submitted, so a later TestRunnerReady does not redirect
             // this run's base task to the newer context.
-            var c = context;
+            var taskCollector = context;
 
             executor.Submit<CollectorContext>(new CollectorCallable(() =>
             {
-                var json = c.JSON;
+                var json = taskCollector.JSON;
 
                 // Collect and save base result
 
                 var resultApp = new ResultApp();
                 updateApp(resultApp);
 
-                var toJSONCandidateApp = resultApp.AsJSON(MAX_DEPTH);
-                toJSONCandidateApp.AddField("unityInfo", appInfo);
+                var appJSON = resultApp.AsJSON(MAX_DEPTH);
+                appJSON.AddField("unityInfo", appInfo);
 
                 // Print(false) gives the JSON without pretty-printing.
-                json.App = toJSONCandidateApp.Print(false);
+                json.App = appJSON.Print(false);
                 json.AppVersion = resultApp.version;
 
-                var toJSONCandidateDevice = device.AsJSON(MAX_DEPTH);
-                toJSONCandidateDevice.AddField("unityInfo", systemInfo);
-                json.Device = toJSONCandidateDevice.Print(false);
+                var deviceJSON = device.AsJSON(MAX_DEPTH);
+                deviceJSON.AddField("unityInfo", systemInfo);
+                json.Device = deviceJSON.Print(false);
                 json.DeviceId = device.id;
 
                 var user = new ResultUser();
@@ -155,17 +155,17 @@ namespace Jalvevan
                 var resultConfig = ResultDataCollectorHelper.CreateResultConfig(
                   GlobalTestConfiguration.Instance.ConfigRetrievedTime,
                   GlobalTestConfiguration.Instance.GetCurrentSelectedServerMethod(),
-                  c.Server,
-                  c.Config,
-                  c.Client
+                  taskCollector.Server,
+                  taskCollector.Config,
+                  taskCollector.Client
                   );
                 json.Config = resultConfig.AsJSON(MAX_DEPTH).Print(false);
 
                 var resultStartEnd = new ResultStartEnd();
                 // true also resolves the adapter that routes to the configured client IP; the end
                 // section passes false and skips that lookup.
-                updateStartEnd(resultStartEnd, c.Location, true);
-                c.Start = resultStartEnd;
+                updateStartEnd(resultStartEnd, taskCollector.Location, true);
+                taskCollector.Start = resultStartEnd;
 
                 // jsonResult is the same object as json: both belong to this run's context.
                 jsonResult.Start = resultStartEnd.AsJSON(MAX_DEPTH).Print(false);
@@ -174,7 +174,7 @@ namespace Jalvevan
                 // object, so this task must be queued before them.
                 GlobalTestConfiguration.Instance.GetJSONResultPersistenceManager().SaveResult(json);
 
-                return c;
+                return taskCollector;
             }));
         }
 

@@ -37,23 +37,23 @@ namespace Jalvevan.Analytics
             MessageKit<JSONResult>.addObserver(61, onUploadSuccess);
         }
 
-        private void onUploadFailed(string obj)
+        private void onUploadFailed(string message)
         {
             string eventKey = "failUploadTest";
             var attrs = new Dictionary<string, string>();
-            attrs.Add("message", obj);
+            attrs.Add("message", message);
             AnalyticsFactory.addEvent(eventKey, attrs);
         }
 
-        private void onUploadSuccess(JSONResult obj)
+        private void onUploadSuccess(JSONResult result)
         {
             string eventKey = "uploadTest";
             var attrs = new Dictionary<string, string>();
             // A null result or missing value sends an empty string rather than skipping the key,
             // so the tracker always finds all three keys.
-            attrs.Add("resultDownload", obj != null && obj.Download != null ? obj.Download.ToString() : string.Empty);
-            attrs.Add("resultUpload", obj != null && obj.Upload != null ? obj.Upload.ToString() : string.Empty);
-            attrs.Add("resultPing", obj != null && obj.Latency != null ? obj.Latency.ToString() : string.Empty);
+            attrs.Add("resultDownload", result != null && result.Download != null ? result.Download.ToString() : string.Empty);
+            attrs.Add("resultUpload", result != null && result.Upload != null ? result.Upload.ToString() : string.Empty);
+            attrs.Add("resultPing", result != null && result.Latency != null ? result.Latency.ToString() : string.Empty);
             AnalyticsFactory.addEvent(eventKey, attrs);
         }
 

@@ -122,19 +122,19 @@ namespace Jalvevan.Store.DataModel
                 {
                     return null;
                 }
-                JSONObject jSONObject = new JSONObject(this.downloadSecondaryServers);
-                SecondaryServer[] array = new SecondaryServer[jSONObject.Count];
-                for (int i = 0; i < jSONObject.Count; i++)
+                JSONObject serversJSON = new JSONObject(this.downloadSecondaryServers);
+                SecondaryServer[] servers = new SecondaryServer[serversJSON.Count];
+                for (int i = 0; i < serversJSON.Count; i++)
                 {
-                    JSONObject jSONObject2 = jSONObject[i];
+                    JSONObject serverJSON = serversJSON[i];
                     string serverName;
                     // A missing "name" or "sponsor" key reads back as an empty string.
-                    jSONObject2.GetField(out serverName, "name", "");
+                    serverJSON.GetField(out serverName, "name", "");
                     string sponsor;
-                    jSONObject2.GetField(out sponsor, "sponsor", "");
-                    array[i] = new SecondaryServer(serverName, sponsor);
+                    serverJSON.GetField(out sponsor, "sponsor", "");
+                    servers[i] = new SecondaryServer(serverName, sponsor);
                 }
-                return array;
+                return servers;
             }
             // Builds a JSON array by hand as "[{...},{...}]" with a comma only between elements. A
             // null value throws on value.Length.
@@ -145,10 +145,10 @@ namespace Jalvevan.Store.DataModel
                 for (int i = 0; i < value.Length; i++)
                 {
                     SecondaryServer secondaryServer = value[i];
-                    JSONObject jSONObject = new JSONObject();
-                    jSONObject.AddField("name", secondaryServer.getServerName());
-                    jSONObject.AddField("sponsor", secondaryServer.getSponsor());
-                    stringBuilder.Append(jSONObject.Print(false));
+                    JSONObject serverJSON = new JSONObject();
+                    serverJSON.AddField("name", secondaryServer.getServerName());
+                    serverJSON.AddField("sponsor", secondaryServer.getSponsor());
+                    stringBuilder.Append(serverJSON.Print(false));
                     if (i + 1 < value.Length)
                     {
                         stringBuilder.Append(",");

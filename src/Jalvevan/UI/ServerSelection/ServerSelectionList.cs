@@ -242,18 +242,18 @@ namespace Jalvevan.UI.ServerSelection
             /// Compares items by the text of the clicked column, reversed when sorting descending.
             /// </summary>
             public int Compare(object object1, object object2) {
-                int lRes = CompareAscending(object1, object2);
+                int result = CompareAscending(object1, object2);
 
-                return sortAscending ? lRes : -lRes;
+                return sortAscending ? result : -result;
             }
 
             private int CompareAscending(object object1, object object2) {
-                var listOne = object1 as ListViewItem;
-                var listTwo = object2 as ListViewItem;
+                var itemOne = object1 as ListViewItem;
+                var itemTwo = object2 as ListViewItem;
 
                 // Get the SubItems of the two ListViewItems.
-                ListViewItem.ListViewSubItem subItemOne = listOne.SubItems[columnIndex];
-                ListViewItem.ListViewSubItem subItemTwo = listTwo.SubItems[columnIndex];
+                ListViewItem.ListViewSubItem subItemOne = itemOne.SubItems[columnIndex];
+                ListViewItem.ListViewSubItem subItemTwo = itemTwo.SubItems[columnIndex];
                 return CompareSubItemsByText(subItemOne, subItemTwo);
             }
 

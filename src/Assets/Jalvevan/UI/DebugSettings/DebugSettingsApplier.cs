@@ -30,10 +30,10 @@ namespace Assets.Jalvevan.UI.DebugSettings
                 ConfigUrlInput.text = savedConfigUrl;
             }
 
-            var saveServerUrl = PlayerPrefs.GetString(PREFS_KEY_SERVER_URL);
-            if (!string.IsNullOrEmpty(saveServerUrl))
+            var savedServerUrl = PlayerPrefs.GetString(PREFS_KEY_SERVER_URL);
+            if (!string.IsNullOrEmpty(savedServerUrl))
             {
-                ServerUrlInput.text = saveServerUrl;
+                ServerUrlInput.text = savedServerUrl;
             }
 
             var gaugeScale = PlayerPrefs.GetString(PREFS_KEY_GAUGE);
