@@ -117,8 +117,8 @@ namespace Jalvevan
 
         private IEnumerator changeScreenResolution(int width, int height, bool fullscreen)
         {
-            // Leaves fullscreen first and waits two frames before resizing, because the existing
-            // comment notes that resizing right away throws.
+            // Leaves fullscreen first and waits two frames before resizing, because resizing right
+            // away throws.
             Screen.fullScreen = fullscreen;
             // This magic incantation is needed to avoid an exception 
             yield return new WaitForEndOfFrame();

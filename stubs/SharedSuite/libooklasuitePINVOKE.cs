@@ -1,5 +1,6 @@
-// Stand-in for the native network test library: the "native" side of the first commit's SWIG
-// wrappers. Native objects are managed objects behind GCHandle pointers; delete_X frees the handle.
+// Stand-in for the native network test library: the "native" side of the generated SWIG
+// wrappers (src/Jalvevan/SharedSuite/Generated). Native objects are managed objects behind GCHandle
+// pointers; delete_X frees the handle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
